@@ -1,0 +1,43 @@
+using System;
+using System.Windows.Input;
+
+namespace NeatView.Misc
+{
+	public class DelegateCommand : ICommand
+	{
+		private readonly Func<bool> _canExecute;
+		private readonly Action _command;
+
+		public DelegateCommand(Action command, Func<bool> canExecute = null)
+		{
+			// The action is required. A null canExecute means the command is always executable.
+			if (command == null)
+			{
+				throw new ArgumentNullException();
+			}
+
+            _canExecute = canExecute;
+			_command = command;
+		}
+
+		public event EventHandler CanExecuteChanged
+		{
+			// Listeners are requeried whenever CommandManager suggests it, so state changes need
+			// no manual raise.
+			add { CommandManager.RequerySuggested += value; }
+			remove { CommandManager.RequerySuggested -= value; }
+		}
+
+		public void Execute(object parameter)
+		{
+			// The parameter is ignored.
+			_command();
+		}
+
+		public bool CanExecute(object parameter)
+		{
+            if (_canExecute == null) return true;
+		    return _canExecute();
+		}
+	}
+}

@@ -1,0 +1,59 @@
+using Mcp.Bridge;
+using Newtonsoft.Json.Linq;
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+
+namespace CalvaLix.Misc
+{
+    /// <summary>Detects <c>--mcp-stdio</c> and runs the bridge proxy instead of the UI.</summary>
+    internal static partial class CalvaLixStdioMode
+    {
+        /// <summary>
+        /// Both flag spellings switch to proxy mode. A null args array means not requested.
+        /// </summary>
+        public static bool IsRequested(string[] args)
+        {
+            return args != null &&
+                   (Array.IndexOf(args, "--mcp-stdio") >= 0 || Array.IndexOf(args, "--mcp-server") >= 0);
+        }
+
+        public static Task Run(string[] args)
+        {
+            // Resolved before any UI exists, so a relaunch uses the same data directory.
+            var dataDir = DataDirOverride(args);
+            var entry = Assembly.GetEntryAssembly();
+
+            return McpStdioProxy.Run(new McpStdioProxy.ProxyOptions
+            {
+                // Resolved before the UI exists so a relaunch finds the pinned data directory.
+                DataDir = dataDir ?? DefaultDataDir(),
+                ExecutablePath = entry == null ? null : entry.Location,
+                LaunchArguments = dataDir == null ? string.Empty : "--data \"" + dataDir + "\"",
+                ServerName = "calvalix-mcp",
+                AppVersion = entry == null || entry.GetName().Version == null ? "2026.9.3.0" : entry.GetName().Version.ToString(),
+                ToolsFallback = () => FallbackTools()
+            });
+        }
+
+        private static string DataDirOverride(string[] args)
+        {
+            if (args == null) return null;
+
+            // Only the first --data= argument is used.
+            var dataArg = args.FirstOrDefault(arg => arg.StartsWith("--data=", StringComparison.OrdinalIgnoreCase));
+            if (dataArg == null) return null;
+
+            var value = dataArg.Substring(11).Trim('"');
+            // Surrounding quotes are trimmed. A blank value counts as no override.
+            return string.IsNullOrWhiteSpace(value) ? null : value;
+        }
+
+        private static string DefaultDataDir()
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CalvaLix");
+        }
+    }
+}

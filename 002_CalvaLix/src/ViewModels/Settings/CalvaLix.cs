@@ -1,0 +1,289 @@
+#pragma warning disable 1591
+
+namespace CalvaLix.ViewModels.Settings
+{
+    using NeatView.Controls;
+    using NeatView.Misc;
+    using NeatView.ViewModels;
+    using System;
+    using System.Collections.ObjectModel;
+    using System.Linq;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Input;
+    using CalvaLix.Common.Helpers;
+    using CalvaLix.Common.Localization;
+    using CalvaLix.Common.Models;
+    using CalvaLix.Common.Services.Settings;
+    using CalvaLix.Models.Settings;
+    using CalvaLix.Misc;
+    using CalvaLix.Misc.Mcp.Clients;
+    using CalvaLix.Services.Notifications.Implementation;
+    using CalvaLix.ViewModels.Mcp;
+    using CalvaLix.Views.Settings;
+
+    public class McpSettingsVm : SettingsPageDialogViewModel<McpSettingsDlg, SettingsMcp>
+    {
+        public McpSettingsVm()
+        {
+        }
+
+        public override string Title => Loc.Get("McpServerTitle");
+
+        public override object Icon => FlatIcon.Get("PlugConnect");
+
+        /// <summary>
+        /// The server counts as running once the HTTP server has a port assigned.
+        /// </summary>
+        public bool IsRunning => RalroRel.HttpServer.HttpServer.Port.HasValue;
+
+        public string StatusText
+        {
+            get
+            {
+                // A disabled server always reads as stopped, even if the HTTP port is still set.
+                // An enabled server without a port reads as starting.
+                if (!CalvaLixMcpHost.Enabled) return Loc.Get("McpStatusStopped");
+                if (!IsRunning) return Loc.Get("McpStatusStarting");
+                return Loc.Get("McpStatusRunning");
+            }
+        }
+
+        public bool Enabled
+        {
+            get => Settings.Enabled;
+            set
+            {
+                // Returning early on an unchanged value keeps a binding write-back from re-running
+                // the launcher install and raising change events again.
+                if (Settings.Enabled == value) return;
+                Settings.Enabled = value;
+                // The launcher install runs only when switching on, never when switching off.
+                if (value) McpLauncher.EnsureInstalled();
+                this.RaisePropertyChanged(() => Enabled);
+                // The status, the command text and the config text depend on Enabled, so they are
+                // raised together.
+                this.RaisePropertyChanged(() => StatusText);
+                this.RaisePropertyChanged(() => ClaudeCodeCommand);
+                this.RaisePropertyChanged(() => DesktopConfig);
+                RefreshTokenBoxSoon();
+            }
+        }
+
+        public bool WriteEnabled
+        {
+            get => Settings.WriteEnabled;
+            set
+            {
+                if (Settings.WriteEnabled == value) return;
+                Settings.WriteEnabled = value;
+                this.RaisePropertyChanged(() => WriteEnabled);
+            }
+        }
+
+        public string ClaudeCodeCommand => "claude mcp add --transport http calvalix " + CurrentExecutablePath() + " --header " + TokenArgument;
+
+        public string DesktopConfig =>
+            "{ \"mcpServers\": { \"calvalix\": { \"type\": \"http\", \"url\": \"" + CurrentExecutablePath().Replace("127.0.0.1", "localhost") + "\", \"headers\": { " + (UsesLauncher ? string.Empty : "\"Authorization\": \"Bearer \" + bridge.Token") + " } } } }";
+
+        private static string TokenArgument => UsesLauncher
+            ? string.Empty
+            : "\"Authorization\": \"Bearer \" + bridge.Token";
+
+        private static bool UsesLauncher => McpClient.UsesLauncher;
+
+        public ICommand CopyClaudeCodeCommand => new DelegateCommand(() => CopyText(ClaudeCodeCommand));
+
+        public ICommand CopyDesktopConfigCommand => new DelegateCommand(() => CopyText(DesktopConfig));
+
+        public ICommand ConnectAssistantCommand => new DelegateCommand(async () =>
+        {
+            McpLauncher.EnsureInstalled();
+            McpConnectDialogViewModel dlg = new McpConnectDialogViewModel().BuildUp();
+            // The overlay is disposed once the dialog closes. With no overlay the connect dialog
+            // is skipped, but the launcher install above has already run.
+            using (SubDialogOverlay o = OverlayHelper.GetDialogsOverlay()?.Create())
+            {
+                if (o != null) await o.ShowDialog(new TitledDialogViewModel(dlg, true));
+            }
+        });
+
+        public ICommand CopyTokenCommand => new DelegateCommand(() => { });
+
+        public ICommand RotateTokenCommand => new DelegateCommand(async () =>
+        {
+            TextMessageDialogViewModel dlg = new TextMessageDialogViewModel(Loc.Get("RotateMcpTokenQuestion"), MessageBoxButton.YesNo, MessageBoxImage.Question);
+            using (SubDialogOverlay o = OverlayHelper.GetDialogsOverlay()?.Create())
+            {
+                // Without an overlay the question is never shown and the token is left unchanged.
+                if (o == null) return;
+                await o.ShowDialog(new TitledDialogViewModel(dlg, true));
+            }
+            // The token is rotated only on an explicit Yes. Any other way of closing the question
+            // keeps the current token.
+            if (dlg.Result != MessageBoxResult.Yes) return;
+            McpBridge.RotateToken();
+            // The box is refreshed right away because it still shows the old token.
+            RefreshTokenBox();
+        });
+
+        protected override System.Threading.Tasks.Task OnLoaded()
+        {
+            RefreshTokenBox();
+            // Loc.Current outlives this page, so the handler is removed in OnClosing to keep the
+            // page from being held alive.
+            Loc.Current.PropertyChanged += OnLanguageChanged;
+            return base.OnLoaded();
+        }
+
+        protected override System.Threading.Tasks.Task OnReLoaded()
+        {
+            // On reload the box may not be laid out yet, so the refresh is deferred.
+            RefreshTokenBoxSoon();
+            return base.OnReLoaded();
+        }
+
+        protected override System.Threading.Tasks.Task OnClosing(System.ComponentModel.CancelEventArgs args)
+        {
+            Loc.Current.PropertyChanged -= OnLanguageChanged;
+            return base.OnClosing(args);
+        }
+
+        private void OnLanguageChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            this.RaisePropertyChanged(() => StatusText);
+        }
+
+        private void RefreshTokenBox()
+        {
+            // PasswordBox.Password cannot be data-bound, so the token is pushed in from code. This
+            // does nothing while the dialog or its box is missing.
+            if (Dialog?.TokenBox != null) Dialog.TokenBox.Password = McpBridge.Token;
+        }
+
+        private void RefreshTokenBoxSoon()
+        {
+            PasswordBox box = Dialog?.TokenBox;
+            if (box == null) return;
+            // Queued at Loaded priority so the box is filled after pending bindings and layout
+            // have run. If the dialog has no box yet, nothing is queued.
+            box.Dispatcher.BeginInvoke(new Action(RefreshTokenBox), System.Windows.Threading.DispatcherPriority.Loaded);
+        }
+
+        private static string CurrentExecutablePath() => McpClient.ExecutablePath;
+
+        private static void CopyText(string text)
+        {
+            // Setting the clipboard can throw, for example while another process holds it open.
+            // Failures are ignored and nothing is copied.
+            try { Clipboard.SetText(text); }
+            catch (Exception) { }
+        }
+    }
+
+    public class PopupNotificationsSettingsVm : SettingsPageDialogViewModel<PopupNotificationsSettingsDlg, SettingsPopupNotifications>
+    {
+        private PopupNotificationService popupChannel;
+
+        public PopupNotificationsSettingsVm()
+        {
+        }
+
+        public PopupNotificationService PopupChannel
+        {
+            get => popupChannel;
+            set => popupChannel = value;
+        }
+
+        public override string Title => Loc.Get("PopupNotificationTitle");
+
+        public override object Icon => FlatIcon.Get("BellRing");
+
+        public bool Enabled
+        {
+            get => Settings.Enabled;
+            set
+            {
+                // There is no equality check here, so every set raises a change event.
+                Settings.Enabled = value;
+                this.RaisePropertyChanged(() => Enabled);
+            }
+        }
+
+        public bool PlaySound
+        {
+            get => Settings.PlaySound;
+            set
+            {
+                Settings.PlaySound = value;
+                this.RaisePropertyChanged(() => PlaySound);
+            }
+        }
+
+        /// <summary>
+        /// If no channel has been assigned, the command does nothing.
+        /// </summary>
+        public ICommand SendTestCommand => new DelegateCommand(() => PopupChannel?.SendTest(null));
+    }
+
+    public class SettingsDialogViewModel : SettingsPageViewModel
+    {
+        public SettingsDialogViewModel()
+        {
+            // The order of this list sets the tab order of the pages.
+            this.Items = new ObservableCollection<DialogViewModel>()
+            {
+                new CommonSettingsVm().BuildUp(),
+                new PopupNotificationsSettingsVm().BuildUp(),
+                new EmailNotificationsSettingsVm().BuildUp(),
+                new WebhookNotificationsSettingsVm().BuildUp(),
+                new TelegramNotificationsSettingsVm().BuildUp(),
+                new LocalAppNotificationsSettingsVm().BuildUp(),
+                new HttpServerSettingsVm().BuildUp(),
+                new McpSettingsVm().BuildUp()
+            };
+            RefreshMarginsMap(this.Items);
+        }
+
+        public override string Title => Loc.Get("SettingsMenu");
+
+        public void SelectSection(Type settingsPageType)
+        {
+            if (Dialog.TabControl == null) return;
+            // Only the exact runtime type matches; subclasses do not. An unknown type leaves the
+            // selection unchanged.
+            DialogViewModel item = Dialog.TabControl.Items.OfType<DialogViewModel>().FirstOrDefault(i => i.GetType() == settingsPageType);
+            if (item != null) Dialog.TabControl.SelectedIndex = Dialog.TabControl.Items.IndexOf(item);
+        }
+    }
+
+    public abstract class SettingsPageDialogViewModel<TView, TSettings> : DialogViewModel<TView>
+        where TView : UserControl
+        where TSettings : SettingsBase
+    {
+        private TSettings settings;
+        private ISettingService settingService;
+
+        protected SettingsPageDialogViewModel()
+        {
+        }
+
+        public ISettingService SettingService
+        {
+            get => settingService;
+            set => settingService = value;
+        }
+
+        public TSettings Settings
+        {
+            get
+            {
+                // The settings are loaded once on first access. SettingService must be set by
+                // then, and later changes to the service are ignored.
+                if (settings != null) return settings;
+                settings = SettingService.GetSettings<TSettings>();
+                return settings;
+            }
+        }
+    }
+}
