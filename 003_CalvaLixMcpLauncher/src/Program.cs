@@ -123,7 +123,7 @@ namespace CalvaLixMcpLauncher
                     && !string.Equals(a, "--mcp-stdio", StringComparison.OrdinalIgnoreCase);
             }).Select(Quote);
             // The mode argument always comes first and appears once, whatever the caller passed.
-            return string.Join(" ", new[] { "mcp-stdio" }.Concat(extras));
+            return string.Join(" ", new[] { "--mcp-stdio" }.Concat(extras));
         }
 
         private static string Quote(string value)
