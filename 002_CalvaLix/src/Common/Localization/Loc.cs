@@ -82,6 +82,12 @@ namespace CalvaLix.Common.Localization
             public string CurrentLanguage { get { return _inner.CurrentLanguage; } }
             public System.Collections.Generic.IReadOnlyList<LanguageInfo> AvailableLanguages { get { return _inner.AvailableLanguages; } }
             public void SetLanguage(string code) { _inner.SetLanguage(code); }
+
+            // The inner service's changes reach bindings made against the proxy.
+            private void OnInnerChanged(object sender, PropertyChangedEventArgs e)
+            {
+                PropertyChanged?.Invoke(this, e);
+            }
         }
     }
 }

@@ -20,7 +20,8 @@ namespace CalvaLix.Common.Localization
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public string this[string name] => _inner[name];
+        // A missing key comes back as "[key]"; NeatLoc then uses its own default.
+        public string this[string name] => _inner[name] == "[" + name + "]" ? null : _inner[name];
 
         private void OnInnerChanged(object sender, PropertyChangedEventArgs e)
         {

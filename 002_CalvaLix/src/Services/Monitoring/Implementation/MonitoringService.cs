@@ -72,7 +72,7 @@ public class MonitoringService : ISitesService, IDisposable
 
     public IReadOnlyList<Site> GetAll()
     {
-        return _all.Values.OrderBy(x => x.AddedAt).ToList();
+        return _all.Values.OrderBy(x => x.DateAdded).ToList();
     }
 
     public Site Add(Site site)

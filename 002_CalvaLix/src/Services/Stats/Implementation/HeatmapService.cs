@@ -108,7 +108,7 @@ namespace CalvaLix.Services.Stats.Implementation
 
             // Without a heartbeat log we cannot tell "did not collect" from "the app was not running".
             long[] beats = _heartbeats.GetRange(buckets[0].StartUtc, buckets[buckets.Count - 1].EndUtc)
-                                      .Select(b => b.At)
+                                      .Select(b => b.AtUtc.Ticks)
                                       .ToArray();
             Array.Sort(beats);
 

@@ -62,11 +62,11 @@ namespace CalvaLix.Common.Services.Storage.Implementation
 
     internal class LiteDbCollection<T> : IDatabaseCollection<T>
     {
-        private readonly LiteCollection<T> _collection;
-        private readonly LiteCollection<BsonDocument> _rawCollection;
+        private readonly ILiteCollection<T> _collection;
+        private readonly ILiteCollection<BsonDocument> _rawCollection;
         private readonly BsonMapper _mapper;
 
-        public LiteDbCollection(LiteCollection<T> collection, LiteCollection<BsonDocument> rawCollection, BsonMapper mapper)
+        public LiteDbCollection(ILiteCollection<T> collection, ILiteCollection<BsonDocument> rawCollection, BsonMapper mapper)
         {
             _collection = collection;
             _rawCollection = rawCollection;

@@ -1,0 +1,9 @@
+namespace CalvaLix.Models.Sites
+{
+    public enum SiteStatus
+    {
+        Unknown,
+        Online,
+        Offline,
+    }
+}

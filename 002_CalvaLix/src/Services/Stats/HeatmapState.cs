@@ -1,0 +1,10 @@
+namespace CalvaLix.Services.Stats
+{
+    public enum HeatmapState
+    {
+        NotTracking,
+        Online,
+        Degraded,
+        Offline,
+    }
+}
