@@ -42,11 +42,12 @@ namespace CalvaLix.Misc
         {
             if (args == null) return null;
 
-            // Only the first --data= argument is used.
-            var dataArg = args.FirstOrDefault(arg => arg.StartsWith("--data=", StringComparison.OrdinalIgnoreCase));
-            if (dataArg == null) return null;
+            // Only the first --data= or --data <dir> argument is used.
+            var index = Array.FindIndex(args, arg => arg.StartsWith("--data=", StringComparison.OrdinalIgnoreCase) || string.Equals(arg, "--data", StringComparison.OrdinalIgnoreCase));
+            if (index < 0) return null;
 
-            var value = dataArg.Substring(11).Trim('"');
+            var dataArg = args[index].Length > "--data".Length ? args[index].Substring("--data=".Length) : index + 1 < args.Length ? args[index + 1] : string.Empty;
+            var value = dataArg.Trim('"');
             // Surrounding quotes are trimmed. A blank value counts as no override.
             return string.IsNullOrWhiteSpace(value) ? null : value;
         }

@@ -90,10 +90,10 @@ namespace CalvaLix.Misc
         /// <summary>A well-formed prefix + version data-subfolder name.</summary>
         private static bool IsDataSubfolder(string name)
         {
-            if (string.IsNullOrEmpty(name) || !name.StartsWith("v", StringComparison.OrdinalIgnoreCase))
+            if (string.IsNullOrEmpty(name) || !name.StartsWith("app-", StringComparison.OrdinalIgnoreCase))
                 return false;
 
-            // The folder name must start with v and the rest must parse as a Version.
+            // The folder name must start with app- and the rest must parse as a Version.
             return Version.TryParse(name.Substring(4), out _);
         }
 

@@ -12,10 +12,10 @@ namespace RalroRel.HttpServer
 {
     public class HttpRequest
     {
-        private const string RangeHeaderName = "RANGE_HEADER";
-        private const string ContentLengthHeaderName = "CONTENT_LENGTH_HEADER";
-        private const string MissingContentLengthMessage = "MISSING_CONTENT_LENGTH";
-        private const string LineEnd = "LINE_END";
+        private const string RangeHeaderName = "Range";
+        private const string ContentLengthHeaderName = "Content-Length";
+        private const string MissingContentLengthMessage = "The request has no Content-Length header.";
+        private const string LineEnd = "\n";
         private const string BaseAddress = "http://placeholder.example";
 
         private readonly TcpClient _client;

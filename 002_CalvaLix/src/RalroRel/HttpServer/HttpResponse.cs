@@ -9,13 +9,14 @@ namespace RalroRel.HttpServer
 {
     public class HttpResponse
     {
-        private const string ContentTypeHeaderName = "CONTENT_TYPE_HEADER";
-        private const string ContentLengthHeaderName = "CONTENT_LENGTH_HEADER";
-        private const string ExtraHeaderName = "EXTRA_HEADER";
-        private const string ExtraHeaderValue = "EXTRA_HEADER_VALUE";
-        private const string StatusLinePrefix = "STATUS_PREFIX ";
-        private const string StatusOk = "STATUS_OK";
-        private const string StatusPartialContent = "STATUS_PARTIAL";
+        private const string ContentTypeHeaderName = "Content-Type";
+        private const string ContentLengthHeaderName = "Content-Length";
+        private const string ExtraHeaderName = "Connection";
+        private const string ExtraHeaderValue = "close";
+        private const string StatusLinePrefix = "HTTP/1.1 ";
+        private const string StatusOk = "200 OK";
+        private const string StatusPartialContent = "206 Partial Content";
+        private const string LineEnd = "\r\n";
 
         private readonly NetworkStream _stream;
         private readonly List<HttpHeader> _headers;
@@ -39,20 +40,34 @@ namespace RalroRel.HttpServer
             }
         }
 
+        /// <summary>The request's byte range; a seekable content is then answered with that part only.</summary>
+        public HttpRangeHeader Range { get; set; }
+
         public void Write(Stream content)
         {
+            long remaining = -1;
+            if (Range != null && content.CanSeek && Range.Start < content.Length)
+            {
+                long end = Math.Min(Range.End ?? content.Length - 1, content.Length - 1);
+                remaining = end - Range.Start + 1;
+                Headers.RemoveAll(h => h.Name == ContentLengthHeaderName);
+                Headers.Add(new HttpHeader(ContentLengthHeaderName, remaining.ToString()));
+                Headers.Add(new HttpContentRangeHeader(Range.Start, end, content.Length));
+                content.Seek(Range.Start, SeekOrigin.Begin);
+            }
+
             string header = BuildHeader();
-            WriteText(header + Environment.NewLine);
-            WriteContent(content);
+            WriteText(header + LineEnd);
+            WriteContent(content, remaining);
         }
 
         private string BuildHeader()
         {
-            string header = GetStatusLine() + Environment.NewLine;
+            string header = GetStatusLine() + LineEnd;
             Headers.Add(new HttpHeader(ExtraHeaderName, ExtraHeaderValue));
             foreach (HttpHeader item in Headers)
             {
-                header = header + item?.ToString() + Environment.NewLine;
+                header = header + item?.ToString() + LineEnd;
             }
 
             return header;
@@ -70,13 +85,14 @@ namespace RalroRel.HttpServer
             _stream.Write(bytes, 0, bytes.Length);
         }
 
-        private void WriteContent(Stream content)
+        private void WriteContent(Stream content, long remaining)
         {
             byte[] buffer = new byte[32768];
             int read;
-            while ((read = content.Read(buffer, 0, buffer.Length)) > 0)
+            while (remaining != 0 && (read = content.Read(buffer, 0, remaining < 0 ? buffer.Length : (int)Math.Min(buffer.Length, remaining))) > 0)
             {
                 _stream.Write(buffer, 0, read);
+                if (remaining > 0) remaining -= read;
             }
         }
     }

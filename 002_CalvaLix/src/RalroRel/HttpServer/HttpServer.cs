@@ -12,9 +12,9 @@ namespace RalroRel.HttpServer
     public static partial class HttpServer
     {
         private const string ListenAddress = "203.0.113.1";
-        private const string UrlFormat = "{0}:{1}";
-        private const string NoFreePortMessage = "NO_FREE_PORT";
-        private const string StartFailedMessage = "START_FAILED";
+        private const string UrlFormat = "http://{0}:{1}";
+        private const string NoFreePortMessage = "No free port for the HTTP server.";
+        private const string StartFailedMessage = "The HTTP server could not start.";
 
         private static readonly object SyncRoot = new object();
         private static readonly List<HttpController> Controllers = new List<HttpController>();
@@ -28,7 +28,10 @@ namespace RalroRel.HttpServer
 
         public static DateTime LastAccess;
 
-        public static string Url => string.Format(UrlFormat, ListenAddress, Port);
+        // CALVALIX_HTTP_ADDRESS points the server at another address of this machine, such as 127.0.0.1.
+        private static string Address => Environment.GetEnvironmentVariable("CALVALIX_HTTP_ADDRESS") ?? ListenAddress;
+
+        public static string Url => string.Format(UrlFormat, Address, Port);
 
         public static int? Port { get; private set; }
 
@@ -99,7 +102,7 @@ namespace RalroRel.HttpServer
             TcpListener listener = null;
             try
             {
-                listener = new TcpListener(IPAddress.Parse(ListenAddress), port);
+                listener = new TcpListener(IPAddress.Parse(Address), port);
                 listener.Start();
                 listener.Stop();
                 return true;
@@ -153,7 +156,7 @@ namespace RalroRel.HttpServer
             try
             {
                 _worker = new ParallelTasksWorker(GetMaxParallelRequests());
-                var listener = new TcpListener(IPAddress.Parse(ListenAddress), port);
+                var listener = new TcpListener(IPAddress.Parse(Address), port);
                 listener.Start();
                 _listener = listener;
                 Task.Run(() => AcceptClients());
@@ -200,7 +203,7 @@ namespace RalroRel.HttpServer
                     return;
                 }
 
-                Task task = method.Handler.Invoke(new HttpRequestArgs(request, new HttpResponse(request.Stream)));
+                Task task = method.Handler.Invoke(new HttpRequestArgs(request, new HttpResponse(request.Stream) { Range = request.Headers.OfType<HttpRangeHeader>().FirstOrDefault() }));
                 task?.Wait();
                 request.Close();
             }

@@ -5,7 +5,7 @@ using CalvaLix.Requests.Notifications.Updates;
 using CalvaLix.Services.Notifications;
 using CalvaLix.Models.Notifications;
 using CalvaLix.Models.Settings;
-using Notification = CalvaLix.Models.Notifications.Notification;
+using Notification = CalvaLix.Models.Notifications.UserNotification;
 
 namespace CalvaLix.Services.Updates
 {

@@ -115,13 +115,13 @@ namespace CalvaLix.Misc.Mcp.Clients
 
         /// <summary>True when <see cref="ExecutablePath"/> is the launcher, which needs no extra arguments.</summary>
         public static bool UsesLauncher =>
-            string.Equals(Path.GetFileName(ExecutablePath), "CalvaLix.Mcp.exe", StringComparison.OrdinalIgnoreCase);
+            string.Equals(Path.GetFileName(ExecutablePath), McpLauncher.FileName, StringComparison.OrdinalIgnoreCase);
 
         /// <summary>
         /// The arguments every stdio client passes to reach the server. Empty under the launcher.
         /// </summary>
         public static string[] LaunchArguments => UsesLauncher
             ? new string[0]
-            : new[] { "--stdio" };
+            : new[] { "--mcp-stdio" };
     }
 }

@@ -70,7 +70,7 @@ namespace CalvaLix.Misc.Mcp.Clients
         }
 
         /// <summary>
-        /// Connected by running a shell command, not by writing a file. The command appends --stdio
+        /// Connected by running a shell command, not by writing a file. The command appends --mcp-stdio
         /// only when the path is not the launcher, matching LaunchArguments.
         /// </summary>
         private static McpClient ClaudeDesktop()
@@ -86,7 +86,7 @@ namespace CalvaLix.Misc.Mcp.Clients
                 HomeUrl = "https://claude.ai/download",
                 CommandExecutable = "claude",
                 Command = "claude mcp add --scope user " + ServerName + " -- \"" + McpClient.ExecutablePath +
-                          "\"" + (McpClient.UsesLauncher ? string.Empty : " --stdio"),
+                          "\"" + (McpClient.UsesLauncher ? string.Empty : " --mcp-stdio"),
                 DetectionPaths =
                 {
                     Path.Combine(profile, ".claude.json"),
@@ -320,7 +320,7 @@ namespace CalvaLix.Misc.Mcp.Clients
 
         /// <summary>
         /// For example, with the default key the output is {"mcpServers": {"calvalix":
-        /// {"type":"stdio","command":"...","args":["--stdio"]}}}, with args empty under the
+        /// {"type":"stdio","command":"...","args":["--mcp-stdio"]}}}, with args empty under the
         /// launcher.
         /// </summary>
         public static string StandardJson(string serverMapKey = "mcpServers")

@@ -8,7 +8,6 @@ using CalvaLix.Common.Services;
 using CalvaLix.Models.Settings;
 using CalvaLix.Requests.Notifications.Sites;
 using CalvaLix.Common.Services.Settings;
-using Notifications.Wpf;
 
 namespace CalvaLix.Services.Notifications.Implementation
 {

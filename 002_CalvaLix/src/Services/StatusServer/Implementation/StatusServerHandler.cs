@@ -13,6 +13,7 @@ using CalvaLix.Models.Settings;
 using CalvaLix.Models.Sites;
 using CalvaLix.Properties;
 using CalvaLix.Services.Monitoring;
+using HttpHeader = RalroRel.HttpServer.HttpHeader;
 
 namespace CalvaLix.Services.StatusServer.Implementation
 {

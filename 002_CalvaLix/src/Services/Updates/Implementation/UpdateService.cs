@@ -138,7 +138,8 @@ namespace CalvaLix.Services.Updates.Implementation
 
         private static string GetUpdateUrl()
         {
-            return "https://updates.example/CalvaLix-Releases";
+            // CALVALIX_UPDATE_URL points the updater at another release location, such as a local folder.
+            return Environment.GetEnvironmentVariable("CALVALIX_UPDATE_URL") ?? "https://updates.example/CalvaLix-Releases";
         }
 
         /// <summary>

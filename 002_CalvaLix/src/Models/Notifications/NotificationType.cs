@@ -1,0 +1,10 @@
+namespace CalvaLix.Models.Notifications
+{
+    public enum NotificationType
+    {
+        Information,
+        Success,
+        Warning,
+        Error,
+    }
+}
