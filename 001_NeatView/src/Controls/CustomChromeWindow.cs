@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
+using NeatView.Interop;
 using NeatView.Misc;
 
 namespace NeatView.Controls;
@@ -223,6 +224,7 @@ public class CustomChromeWindow : Window
 
 		// The hook needs the HWND, which first exists in OnSourceInitialized.
 		CompatibilityMaximizedNoneWindow();
+		MsgWnd = new MsgWnd(this);
 		this.UpdateLayout();
 	}
 
@@ -354,7 +356,7 @@ public class CustomChromeWindow : Window
 		return IntPtr.Zero;
 	}
 
-	private bool IsMouseOverFromHook(nint lparam, FrameworkElement button)
+	private bool IsMouseOverFromHook(IntPtr lparam, FrameworkElement button)
 	{
 		// probably better to use GET_X_LPARM and GET_Y_LPARM macros 
 		// the trick is easy and convention but there may be Default Per-Monitor V2 DPI Awareness issues

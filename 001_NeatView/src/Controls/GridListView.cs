@@ -178,7 +178,7 @@ namespace NeatView.Controls
 				menu.IsOpen = true;
 			}
 
-			base.OnMouseLeftButtonDown(e);
+			base.OnPreviewMouseRightButtonDown(e);
 		}
 
 

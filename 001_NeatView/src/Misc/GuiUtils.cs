@@ -108,7 +108,7 @@ namespace NeatView.Misc
         /// Starts from the parent, so the child itself is never returned. Any exception, such as a
         /// non-visual node, yields null.
         /// </summary>
-        public static T FindParent<T>(DependencyObject child) where T : class
+        public static T FindParent<T>(this DependencyObject child) where T : class
         {
             try
             {

@@ -28,7 +28,8 @@ namespace NeatView.Misc {
             get => _customForeground;
             set {
                 if (SetField(ref _customForeground, value)) {
-                    ForegroundResourceKey = null;
+                    // The field is cleared directly: the key's setter would drop the brush just set.
+                    _foregroundResourceKey = null;
                     OnPropertyChanged(nameof(EffectiveForeground));
                     OnPropertyChanged(nameof(HasCustomForeground));
                 }
@@ -42,7 +43,6 @@ namespace NeatView.Misc {
                     // raises no CustomForeground notice.
                     _customForeground = null;
                     OnPropertyChanged(nameof(EffectiveForeground));
-                    OnPropertyChanged(nameof(HasCustomBackground));
                     OnPropertyChanged(nameof(HasCustomForeground));
                 }
             }
@@ -66,7 +66,8 @@ namespace NeatView.Misc {
             get => _customBackground;
             set {
                 if (SetField(ref _customBackground, value)) {
-                    BackgroundResourceKey = null;
+                    // The field is cleared directly: the key's setter would drop the brush just set.
+                    _backgroundResourceKey = null;
                     OnPropertyChanged(nameof(EffectiveBackground));
                     OnPropertyChanged(nameof(HasCustomBackground));
                 }

@@ -2,11 +2,11 @@ using System.Windows.Controls;
 using NeatView.ViewModels;
 
 namespace NeatView.Views;
-internal partial class WizardDialog  {
+public partial class WizardDialog  {
     /// <summary>
     /// DataContext is set before InitializeComponent, so bindings resolve on load.
     /// </summary>
-    internal WizardDialog(WizardDialogViewModel vm) {
+    public WizardDialog(WizardDialogViewModel vm) {
         DataContext = vm;
         InitializeComponent();
     }
