@@ -32,6 +32,12 @@ namespace CalvaLix.Misc
         public static string Token => Discovery().Token;
 
         /// <summary>
+        /// Where the MCP API answers: the server's URL and the controller's route; JSON-RPC is
+        /// under "/rpc".
+        /// </summary>
+        public static string ApiUrl => HttpServer.Url + "/" + new CalvaLix.Services.HttpHandlers.McpHttpController().HttpRequestHandlerId;
+
+        /// <summary>
         /// Installs the launcher only while MCP is enabled, but always rewrites the discovery file
         /// and tools cache. A missing port is written as 0.
         /// </summary>
@@ -40,7 +46,7 @@ namespace CalvaLix.Misc
             if (CalvaLixMcpHost.Enabled)
                 McpLauncher.EnsureInstalled();
 
-            Discovery().WriteDiscoveryFile(HttpServer.Port ?? 0, HttpServer.Url, AppLabel);
+            Discovery().WriteDiscoveryFile(HttpServer.Port ?? 0, ApiUrl, AppLabel);
             Discovery().WriteToolsCache(CalvaLix.Services.HttpHandlers.CalvaLixToolSet.Instance);
         }
 

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Autofac;
 using GalaSoft.MvvmLight;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using NeatView.Controls;
 using NeatView.Misc;
 using NeatView.ViewModels;
@@ -34,7 +34,7 @@ namespace CalvaLix.ViewModels
     // ShouldCancelClosingAsync hook.
     public class MainWindowViewModel : PlainWindowViewModel
     {
-        private const string ShowMainWindowMessage = "CalvaLix_ShowMainWindow";
+        private const string ShowMainWindowMessage = App.WndOpenMessage;
 
         private readonly SettingsCommon m_settings;
         private ObservableCollection<MenuItem> m_mainMenuItems;
@@ -401,7 +401,7 @@ namespace CalvaLix.ViewModels
                 customWindow.PromoContent = promoCard;
             }
 
-            var footerTemplate = (DataTemplate)Application.Current.FindResource("MainMenuFooterTemplate");
+            var footerTemplate = Application.Current.TryFindResource("MainMenuFooterTemplate") as DataTemplate;
             if (Window.MainMenu != null)
             {
                 if (footerTemplate != null)

@@ -54,7 +54,7 @@ namespace CalvaLix.Services.HttpHandlers
                  "³⁶⁰‑day windows are truncated to what was actually recorded.",
                  Properties(
                      Property("site_id", "string",
-                              "The `id` of the site, as returned by list_sites."),
+                              "The `site_id` of the site, as returned by list_sites."),
                      Property("days", "integer",
                               "How many days to look back.")),
                  new[] { "site_id" }),
@@ -95,7 +95,7 @@ namespace CalvaLix.Services.HttpHandlers
                  "out the interval.",
                  Properties(
                      Property("site_id", "string",
-                              "The `id` of the site, as returned by list_sites.")),
+                              "The `site_id` of the site, as returned by list_sites.")),
                  new[] { "site_id" }),
 
             Tool("add_site",
@@ -119,7 +119,7 @@ namespace CalvaLix.Services.HttpHandlers
                  "Change the settings of an existing monitor. Needs write access.",
                  Properties(
                      Property("site_id", "string",
-                              "The `id` of the site, as returned by list_sites."),
+                              "The `site_id` of the site, as returned by list_sites."),
                      Property("name", "string",
                               "A new display name."),
                      Property("url", "string",
@@ -140,7 +140,7 @@ namespace CalvaLix.Services.HttpHandlers
                  "history and its place in statistics. Needs write access.",
                  Properties(
                      Property("site_id", "string",
-                              "The `id` of the site, as returned by list_sites."),
+                              "The `site_id` of the site, as returned by list_sites."),
                      Property("paused", "boolean",
                               "true to pause, false to resume.")),
                  new[] { "site_id" }),
@@ -150,14 +150,14 @@ namespace CalvaLix.Services.HttpHandlers
                  "Needs write access.",
                  Properties(
                      Property("site_id", "string",
-                              "The `id` of the site, as returned by list_sites.")),
+                              "The `site_id` of the site, as returned by list_sites.")),
                  new[] { "site_id" }),
 
             Tool("show_site",
                  "Bring the window up and select one monitor on the dashboard.",
                  Properties(
                      Property("site_id", "string",
-                              "The `id` of the site, as returned by list_sites.")),
+                              "The `site_id` of the site, as returned by list_sites.")),
                  new[] { "site_id" }),
 
             Tool("bridge_status",
@@ -271,9 +271,9 @@ namespace CalvaLix.Services.HttpHandlers
             // NoData buckets are left out of the minute totals, so uptime is a share of the time
             // actually recorded, not of the whole window.
             List<HeatmapBucket> measured =
-                buckets.Where(bucket => bucket.State != HeatmapState.NoData).ToList();
-            int totalMinutes = measured.Sum(bucket => bucket.Minutes);
-            int downMinutes = measured.Sum(bucket => bucket.DownMinutes);
+                buckets.Where(bucket => bucket.State != HeatmapState.NotTracking).ToList();
+            int totalMinutes = measured.Sum(bucket => bucket.TrackedSeconds / 60);
+            int downMinutes = measured.Sum(bucket => bucket.OfflineSeconds / 60);
 
             // Incidents are counted over all buckets, NoData included. A NoData bucket is neither
             // offline nor degraded, so it ends a run. Offline, NoData, Offline therefore counts as
@@ -319,8 +319,8 @@ namespace CalvaLix.Services.HttpHandlers
                     {
                         // The state is the enum member name in lower case, e.g. "offline".
                         ["state"]        = bucket.State.ToString().ToLowerInvariant(),
-                        ["minutes"]      = bucket.Minutes,
-                        ["down_minutes"] = bucket.DownMinutes,
+                        ["minutes"]      = bucket.TrackedSeconds / 60,
+                        ["down_minutes"] = bucket.OfflineSeconds / 60,
                     })
                     .ToArray());
             }
@@ -346,7 +346,7 @@ namespace CalvaLix.Services.HttpHandlers
                 DashboardViewModel vm = await WhenDashboardReady();
                 if (vm == null)
                     return Fail("unavailable", "The window is too busy changing its view to be scripted right now.");
-                SiteItemVm item = vm.Items.FirstOrDefault(i => i.Site.Id == site.Id);
+                SiteItemVm item = vm.Items.FirstOrDefault(i => i.Model.Id == site.Id);
                 // The site existed at lookup time but is no longer among the dashboard items,
                 // since the two lookups happen at different moments.
                 if (item == null)
@@ -379,7 +379,7 @@ namespace CalvaLix.Services.HttpHandlers
             {
                 DashboardViewModel vm = await WhenDashboardReady();
                 SiteItemVm item = vm != null
-                    ? vm.Items.FirstOrDefault(i => i.Site.Id == site.Id)
+                    ? vm.Items.FirstOrDefault(i => i.Model.Id == site.Id)
                     : null;
                 if (item != null)
                     vm.SelectedItem = item;
@@ -602,7 +602,7 @@ namespace CalvaLix.Services.HttpHandlers
             }
 
             error = Fail("invalid_params",
-                "location must be an absolute http(s) URL whose authority is the monitor host " +
+                "url must be an absolute http(s) URL whose authority is the monitor host " +
                 "(e.g. https://example.TLD/path).");
             return false;
         }

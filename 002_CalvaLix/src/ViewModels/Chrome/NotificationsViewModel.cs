@@ -82,7 +82,7 @@ public class NotificationsViewModel : ViewModelBase, IBuildUpInitialize
 
         // The ObservableCollection is bound to the UI, so it has to be changed on the UI thread.
         // Waiting keeps the add ordered before the unread flag is set.
-        GuiUtils.Invoke(() => Items.Add(new NotificationItemVm(notification)), wait: true);
+        GuiUtils.Invoke(() => Items.Add(new NotificationItemVm(notification)), check: true);
 
         // A notification that arrives while the panel is open counts as already seen.
         if (!IsOpen)

@@ -18,6 +18,20 @@ public class PromotedApp
 
     private static readonly string Assembly = System.Reflection.Assembly.GetExecutingAssembly().GetName().Name!;
 
+    /// <summary>
+    /// The tile's colours come from its accent: the tile itself, a lighter border and a hover shade.
+    /// </summary>
+    public PromotedApp(string title, string subtitle, string url, string logoPath, Color accent)
+    {
+        _title = title;
+        _subtitle = subtitle;
+        _url = url;
+        _logo = LoadIco(logoPath);
+        _background = Frozen(new SolidColorBrush(accent));
+        _border = Frozen(new SolidColorBrush(WithAlpha(Colors.White, 0x30)));
+        _hover = Frozen(new SolidColorBrush(WithAlpha(accent, 0xCC)));
+    }
+
     public string Title => _title;
 
     public string Subtitle => _subtitle;

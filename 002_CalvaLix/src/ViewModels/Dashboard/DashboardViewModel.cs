@@ -190,7 +190,7 @@ namespace CalvaLix.ViewModels.Dashboard
                             parsed.Host,
                             StringComparison.OrdinalIgnoreCase))
                         continue;
-                    item.OnFaviconReady(parsed.AbsoluteUri);
+                    item.RaiseFaviconChanged();
                     item.RaiseAllChanged();
                     // Only the first site with that host gets the favicon; later sites on the same
                     // host are left untouched by this event.

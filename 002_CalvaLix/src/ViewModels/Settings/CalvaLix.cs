@@ -81,14 +81,14 @@ namespace CalvaLix.ViewModels.Settings
             }
         }
 
-        public string ClaudeCodeCommand => "claude mcp add --transport http calvalix " + CurrentExecutablePath() + " --header " + TokenArgument;
+        public string ClaudeCodeCommand => "claude mcp add --transport http calvalix " + McpBridge.ApiUrl + "/rpc --header " + TokenArgument;
 
         public string DesktopConfig =>
-            "{ \"mcpServers\": { \"calvalix\": { \"type\": \"http\", \"url\": \"" + CurrentExecutablePath().Replace("127.0.0.1", "localhost") + "\", \"headers\": { " + (UsesLauncher ? string.Empty : "\"Authorization\": \"Bearer \" + bridge.Token") + " } } } }";
+            "{ \"mcpServers\": { \"calvalix\": { \"type\": \"http\", \"url\": \"" + (McpBridge.ApiUrl + "/rpc").Replace("127.0.0.1", "localhost") + "\", \"headers\": { " + (UsesLauncher ? string.Empty : "\"X-MCP-Token\": \"" + McpBridge.Token + "\"") + " } } } }";
 
         private static string TokenArgument => UsesLauncher
             ? string.Empty
-            : "\"Authorization\": \"Bearer \" + bridge.Token";
+            : "\"X-MCP-Token: " + McpBridge.Token + "\"";
 
         private static bool UsesLauncher => McpClient.UsesLauncher;
 
@@ -108,7 +108,7 @@ namespace CalvaLix.ViewModels.Settings
             }
         });
 
-        public ICommand CopyTokenCommand => new DelegateCommand(() => { });
+        public ICommand CopyTokenCommand => new DelegateCommand(() => CopyText(McpBridge.Token));
 
         public ICommand RotateTokenCommand => new DelegateCommand(async () =>
         {
@@ -242,7 +242,7 @@ namespace CalvaLix.ViewModels.Settings
                 new HttpServerSettingsVm().BuildUp(),
                 new McpSettingsVm().BuildUp()
             };
-            RefreshMarginsMap(this.Items);
+            RefreshMarginsMap(this.Items, 0);
         }
 
         public override string Title => Loc.Get("SettingsMenu");

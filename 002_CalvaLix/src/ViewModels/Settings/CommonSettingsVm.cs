@@ -230,7 +230,7 @@ namespace CalvaLix.ViewModels.Settings
             GuiUtils.Invoke(() =>
             {
                 IsUpdateInProgress = true;
-                UpdateProgressText = notification?.ProgressText ?? string.Empty;
+                UpdateProgressText = notification == null ? string.Empty : notification.Progress + "%";
             }, true);
         }
 
@@ -292,9 +292,9 @@ namespace CalvaLix.ViewModels.Settings
                     if (enabled)
                     {
                         string location = Assembly.GetExecutingAssembly().Location;
-                        // The /silent argument is passed on every Windows-start launch; the quotes
+                        // The --background-autostart argument is passed on every Windows-start launch; the quotes
                         // keep paths with spaces as one argument.
-                        key.SetValue("CalvaLix", "\"" + location + "\" /silent");
+                        key.SetValue("CalvaLix", "\"" + location + "\" --background-autostart");
                     }
                     else if (key.GetValue("CalvaLix") != null)
                     {

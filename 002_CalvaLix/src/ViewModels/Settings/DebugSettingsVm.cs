@@ -60,9 +60,9 @@ namespace CalvaLix.ViewModels.Settings
 
         private static IEnumerable<Site> BuildDummySites()
         {
-            yield return new Site { Name = "Sample Site 1", Url = "https://example.com", Method = HttpMethod.Get, IntervalSeconds = 5 };
-            yield return new Site { Name = "Sample Site 2", Url = "https://www.wikipedia.org", Method = HttpMethod.Head, IntervalSeconds = 30 };
-            yield return new Site { Name = "Sample Site 3", Url = "https://invalid.invalid.test", Method = HttpMethod.Get, IntervalSeconds = 5 };
+            yield return new Site { Name = "Sample Site 1", Url = "https://example.com", Method = "GET", IntervalSeconds = 5 };
+            yield return new Site { Name = "Sample Site 2", Url = "https://www.wikipedia.org", Method = "HEAD", IntervalSeconds = 30 };
+            yield return new Site { Name = "Sample Site 3", Url = "https://invalid.invalid.test", Method = "GET", IntervalSeconds = 5 };
         }
 
         // Seeds the last 24 hours of app heartbeats plus a few scripted downtime incidents per site

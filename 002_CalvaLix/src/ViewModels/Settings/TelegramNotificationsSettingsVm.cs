@@ -140,9 +140,9 @@ namespace CalvaLix.ViewModels.Settings
                 // Best-effort lookup; any failure here is ignored.
                 try
                 {
-                    string resp = await http.GetStringAsync("https://api.telegram.org/bot" + BotToken + "/getMe");
-                    string firstName = GetJsonStringValue(resp, @"""first_name""");
-                    string userName = GetJsonStringValue(resp, @"""username""");
+                    string resp = await http.GetStringAsync(AppStrings.TelegramApiBase + BotToken + "/getMe");
+                    string firstName = GetJsonStringValue(resp, @"""first_name"":""([^""]*)""");
+                    string userName = GetJsonStringValue(resp, @"""username"":""([^""]*)""");
 
                     if (!string.IsNullOrEmpty(firstName))
                     {
@@ -197,7 +197,7 @@ namespace CalvaLix.ViewModels.Settings
             string resp;
             try
             {
-                resp = await http.GetStringAsync("https://api.telegram.org/bot" + botToken + "/getUpdates");
+                resp = await http.GetStringAsync(AppStrings.TelegramApiBase + botToken + "/getUpdates");
             }
             catch (HttpRequestException)
             {
@@ -211,9 +211,9 @@ namespace CalvaLix.ViewModels.Settings
             }
 
             // Matches only a "from" object whose keys appear in exactly this order (id, is_bot
-            // false, first_name, optional last_name, optional username) and that ends in "};". Bot
+            // false, first_name, optional last_name, optional username), up to its first "}". Bot
             // senders and differently ordered keys are skipped.
-            MatchCollection matches = Regex.Matches(resp, @"""from"":\{""id"":(\d+),""is_bot"":false,""first_name"":""([^""]*)"",?(?:""last_name"":""[^""]*"",?)?(?:""username"":""([^""]*)"")?.*?};");
+            MatchCollection matches = Regex.Matches(resp, @"""from"":\{""id"":(\d+),""is_bot"":false,""first_name"":""([^""]*)"",?(?:""last_name"":""[^""]*"",?)?(?:""username"":""([^""]*)"")?.*?}");
             if (matches.Count == 0)
             {
                 return (null, (null, null));
@@ -228,9 +228,8 @@ namespace CalvaLix.ViewModels.Settings
         }
 
         /// <summary>
-        /// Returns group 1 of the match, or null when nothing matches. With a pattern that has no
-        /// capture group, such as the quoted key names passed in, group 1 is empty, so callers
-        /// receive either null or an empty string.
+        /// Returns group 1 of the match, the value the pattern captures, or null when nothing
+        /// matches.
         /// </summary>
         private static string GetJsonStringValue(string json, string pattern)
         {

@@ -1,6 +1,8 @@
 using System.Windows.Input;
+using NeatView.Controls;
 using NeatView.Misc;
 using NeatView.ViewModels;
+using CalvaLix.Common.Helpers;
 using CalvaLix.Common.Localization;
 using CalvaLix.Common.Services.AppInfo;
 using CalvaLix.Views.Shell;

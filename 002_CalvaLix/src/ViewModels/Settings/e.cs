@@ -1,0 +1,16 @@
+using System.Globalization;
+
+namespace CalvaLix.ViewModels.Settings
+{
+    /// <summary>
+    /// The pages in CalvaLix.Sls.dll.decompiled.cs read their texts as numbered ids; each stands
+    /// for itself here, so those pages show the ids.
+    /// </summary>
+    internal static class e
+    {
+        public static string fd(int id)
+        {
+            return id.ToString(CultureInfo.InvariantCulture);
+        }
+    }
+}

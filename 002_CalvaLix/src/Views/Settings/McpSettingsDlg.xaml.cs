@@ -1,0 +1,10 @@
+namespace CalvaLix.Views.Settings
+{
+    public partial class McpSettingsDlg
+    {
+        public McpSettingsDlg()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace CalvaLix.Views.Settings
+{
+    public partial class PopupNotificationsSettingsDlg
+    {
+        public PopupNotificationsSettingsDlg()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace CalvaLix.Views.Settings
+{
+    public partial class TelegramNotificationsSettingsDlg
+    {
+        public TelegramNotificationsSettingsDlg()
+        {
+            InitializeComponent();
+        }
+    }
+}
