@@ -3,8 +3,11 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using CalvaLix.Common.Localization;
 using CalvaLix.Common.Services.AppInfo;
 using CalvaLix.Common.Services.Storage.Implementation;
+using CalvaLix.Common.Services.Implementation;
+using CalvaLix.Common.Services.Settings.Implementation;
 
 // The app holds one storage service and one AppInfoProvider for the whole process; so do the tests.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -19,12 +22,20 @@ namespace CalvaLix.Tests
             DataDir = Path.Combine(Path.GetTempPath(), "calvalix-test-" + Guid.NewGuid().ToString("N"));
             AppInfo = new AppInfoService(DataDir);
             AppInfoProvider.Set(AppInfo);
+            Loc.Set(new LocalizationService());
             Storage = new LiteDbStorageService(AppInfo);
         }
 
         public string DataDir { get; }
         public AppInfoService AppInfo { get; }
         public LiteDbStorageService Storage { get; }
+
+        /// <summary>The services the channels and handlers are built with, as the container wires them.</summary>
+        public TriggerService Triggers { get; } = new TriggerService();
+
+        private SettingsService _settings;
+
+        public SettingsService Settings => _settings ?? (_settings = new SettingsService(Storage));
 
         public void Dispose()
         {
