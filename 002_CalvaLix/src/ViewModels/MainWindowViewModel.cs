@@ -250,6 +250,8 @@ namespace CalvaLix.ViewModels
                 DoubleClickCommand = new DelegateCommand(TrayDoubleClick),
                 ContextMenu = BuildTrayContextMenu()
             };
+            // H.NotifyIcon shows an icon made outside the visual tree only once it is created.
+            m_taskbarIcon.ForceCreate();
         }
 
         private static BitmapImage LoadTrayIcon()
