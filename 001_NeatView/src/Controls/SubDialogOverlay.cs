@@ -21,6 +21,7 @@ namespace NeatView.Controls
         private Grid _layers;
         private object _backgroundResourceKey;
         private DialogViewModel _staticDialog;
+        private readonly System.Collections.Generic.List<DialogViewModel> _shown = new System.Collections.Generic.List<DialogViewModel>();
 
         static SubDialogOverlay()
         {
@@ -96,6 +97,7 @@ namespace NeatView.Controls
             }
 
             _layers.Children.Add(layer);
+            _shown.Add(dialog);
             FadeIn(view);
             try
             {
@@ -103,13 +105,14 @@ namespace NeatView.Controls
             }
             finally
             {
+                _shown.Remove(dialog);
                 _layers.Children.Remove(layer);
             }
         }
 
         /// <summary>
         /// Puts the dialog in place as the content and returns at once; with closePrevious the
-        /// dialog it replaces is closed.
+        /// dialogs shown over the content and the one it replaces are closed.
         /// </summary>
         public void ShowStaticDialog(DialogViewModel dialog, bool closePrevious = false, object backgroundResourceKey = null)
         {
@@ -119,7 +122,9 @@ namespace NeatView.Controls
             var view = CreateView(dialog);
             Content = view;
             FadeIn(view);
-            if (closePrevious && previous != null && !ReferenceEquals(previous, dialog)) previous.CloseDialog();
+            if (!closePrevious) return;
+            foreach (var shown in _shown.ToList()) shown.CloseDialog(false);
+            if (previous != null && !ReferenceEquals(previous, dialog)) previous.CloseDialog();
         }
 
         private UserControl CreateView(DialogViewModel dialog)
