@@ -69,7 +69,8 @@ namespace CalvaLix
 				}
 			}
 
-			AppInfoProvider.Set(new AppInfoService(GetIsVelopackInstalled()));
+			// The stdio mode relaunches the app with its --data folder, so both use the same data.
+			AppInfoProvider.Set(new AppInfoService(CalvaLixStdioMode.DataDirOverride(Environment.GetCommandLineArgs()) ?? GetIsVelopackInstalled()));
 
 			InitIoc();
 			var s = ContainerService.GetContainer().Resolve<ISettingService>().GetSettings<SettingsCommon>();

@@ -38,7 +38,7 @@ namespace CalvaLix.Misc
             });
         }
 
-        private static string DataDirOverride(string[] args)
+        internal static string DataDirOverride(string[] args)
         {
             if (args == null) return null;
 
