@@ -168,6 +168,14 @@ namespace CalvaLix.Tests
         }
 
         [Fact]
+        public void DataFolderComesInBothArgumentForms()
+        {
+            Assert.Equal("/tmp/a b", CalvaLixStdioMode.DataDirOverride(new[] { "--mcp-stdio", "--data=\"/tmp/a b\"" }));
+            Assert.Equal("/tmp/c", CalvaLixStdioMode.DataDirOverride(new[] { "--mcp-stdio", "--data", "/tmp/c" }));
+            Assert.Null(CalvaLixStdioMode.DataDirOverride(new[] { "--mcp-stdio", "--data" }));
+        }
+
+        [Fact]
         public void WithADiscoveryFileItForwardsToTheApp()
         {
             string received = null;
