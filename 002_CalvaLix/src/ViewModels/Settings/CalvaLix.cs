@@ -170,8 +170,6 @@ namespace CalvaLix.ViewModels.Settings
             box.Dispatcher.BeginInvoke(new Action(RefreshTokenBox), System.Windows.Threading.DispatcherPriority.Loaded);
         }
 
-        private static string CurrentExecutablePath() => McpClient.ExecutablePath;
-
         private static void CopyText(string text)
         {
             // Setting the clipboard can throw, for example while another process holds it open.
