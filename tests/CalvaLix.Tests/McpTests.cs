@@ -39,13 +39,17 @@ namespace CalvaLix.Tests
             builder.RegisterInstance<ISitesService>(Sites);
             ContainerService.Set(builder.Build());
             App.Settings.GetSettings<SettingsHttpServer>().Password = "pw";
+            App.Settings.GetSettings<SettingsHttpServer>().Enabled = true;
 
-            HttpServer.AddHandler(new StatusServerHandler(Sites, App.Settings));
             HttpServer.AddHandler(new McpHttpController());
             HttpServer.Start();
+            StatusPage = new StatusServerService(App.Settings, Sites);
+            StatusPage.StartIfEnabled();
         }
 
         public TempApp App { get; }
+
+        public StatusServerService StatusPage { get; }
 
         public MonitoringService Sites { get; }
 
@@ -114,6 +118,38 @@ namespace CalvaLix.Tests
             Assert.False((bool)call["result"]["isError"]);
             Assert.False(_server.Sites.GetAll().Single().IsPaused);
             _server.Sites.TogglePause("site-1");
+        }
+
+        [Fact]
+        public void McpApiTakesLowerCaseHeadersAndOutlivesTheStatusPage()
+        {
+            var settings = _server.App.Settings.GetSettings<SettingsHttpServer>();
+            settings.Enabled = false;
+            _server.StatusPage.ApplySettings();
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => Send(HttpMethod.Get, "/status/api/sites?password=pw").Content.ReadAsStringAsync().Result);
+                var status = JObject.Parse(Send(HttpMethod.Get, McpRoute + "/status", token: McpBridge.Token).Content.ReadAsStringAsync().Result);
+                Assert.True((bool)status["ok"]);
+                Assert.Equal(1, (int)status["sites"]);
+
+                var body = "{\"jsonrpc\":\"2.0\",\"id\":1,\"method\":\"tools/list\"}";
+                using (var client = new System.Net.Sockets.TcpClient("127.0.0.1", HttpServer.Port.Value))
+                {
+                    var head = "POST " + McpRoute + "/rpc HTTP/1.1\r\nhost: 127.0.0.1\r\ncontent-type: application/json\r\nx-mcp-token: " + McpBridge.Token +
+                               "\r\ncontent-length: " + Encoding.UTF8.GetByteCount(body) + "\r\n\r\n" + body;
+                    var bytes = Encoding.UTF8.GetBytes(head);
+                    client.GetStream().Write(bytes, 0, bytes.Length);
+                    client.ReceiveTimeout = 10000;
+                    Assert.Contains("check_site_now", new StreamReader(client.GetStream()).ReadToEnd());
+                }
+            }
+            finally
+            {
+                settings.Enabled = true;
+                _server.StatusPage.ApplySettings();
+            }
+            Assert.Contains("Shop", Send(HttpMethod.Get, "/status/api/sites?password=pw").Content.ReadAsStringAsync().Result);
         }
     }
 

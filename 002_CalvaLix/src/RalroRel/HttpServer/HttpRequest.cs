@@ -74,7 +74,7 @@ namespace RalroRel.HttpServer
             while ((line = ReadString()) != string.Empty)
             {
                 HttpHeader header = HttpHeader.Parse(line);
-                if (header.Name == RangeHeaderName)
+                if (string.Equals(header.Name, RangeHeaderName, StringComparison.OrdinalIgnoreCase))
                 {
                     header = HttpRangeHeader.Parse(line);
                 }
@@ -85,7 +85,7 @@ namespace RalroRel.HttpServer
 
         private long GetContentLength()
         {
-            HttpHeader header = _headers.SingleOrDefault(h => h.Name == ContentLengthHeaderName);
+            HttpHeader header = _headers.SingleOrDefault(h => string.Equals(h.Name, ContentLengthHeaderName, StringComparison.OrdinalIgnoreCase));
             if (header == null)
             {
                 throw new NotSupportedException(MissingContentLengthMessage);

@@ -48,6 +48,14 @@ namespace RalroRel.HttpServer
             }
         }
 
+        public static void RemoveHandler(IHttpController controller)
+        {
+            lock (SyncRoot)
+            {
+                Controllers.RemoveAll(c => c.Name == controller.HttpRequestHandlerId);
+            }
+        }
+
         private static HashSet<int> GetUsedPorts()
         {
             var usedPorts = new HashSet<int>();
@@ -129,26 +137,30 @@ namespace RalroRel.HttpServer
 
         public static void Start()
         {
-            if (_listener != null)
+            // The status page and the MCP API start the one listener from two threads.
+            lock (SyncRoot)
             {
-                return;
-            }
-
-            if (Port.HasValue)
-            {
-                if (TryListen(Port.Value))
+                if (_listener != null)
                 {
                     return;
                 }
-            }
 
-            int port = FindFreePort();
-            if (!TryListen(port))
-            {
-                throw new InvalidOperationException(StartFailedMessage);
-            }
+                if (Port.HasValue)
+                {
+                    if (TryListen(Port.Value))
+                    {
+                        return;
+                    }
+                }
 
-            Port = port;
+                int port = FindFreePort();
+                if (!TryListen(port))
+                {
+                    throw new InvalidOperationException(StartFailedMessage);
+                }
+
+                Port = port;
+            }
         }
 
         private static bool TryListen(int port)

@@ -39,7 +39,7 @@ namespace CalvaLix.Services.HttpHandlers
         
         [HttpMethod("GET", "/status")]
         public Task Status(HttpRequestArgs args) =>
-            InvokeToolRaw(args, "status", new JObject());
+            InvokeToolRaw(args, "bridge_status", new JObject());
         
         [HttpMethod("POST", "/tool/{name}")]
         public Task InvokeTool(HttpRequestArgs args) =>

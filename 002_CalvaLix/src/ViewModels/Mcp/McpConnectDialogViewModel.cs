@@ -30,9 +30,9 @@ namespace CalvaLix.ViewModels.Mcp
         public McpConnectDialogViewModel()
         {
             Clients = new ObservableCollection<McpClient>(McpClientCatalog.Build());
-            // The "cursor" client is preselected when the catalog has it; otherwise the first
-            // entry is used, or null for an empty catalog.
-            Selected = Clients.FirstOrDefault(c => c.Id == "cursor") ?? Clients.FirstOrDefault();
+            // The catalog's first entry (installed clients first, then by rank) is preselected, or
+            // null for an empty catalog.
+            Selected = Clients.FirstOrDefault();
         }
 
         public override string Title => Loc.Get("McpConnect.Title");
@@ -104,7 +104,7 @@ namespace CalvaLix.ViewModels.Mcp
 
         /// <summary>The "not installed" hint, or <c>null</c> when the client is installed (or no client is selected).</summary>
         public string NotInstalledHint =>
-            Selected != null && !Selected.IsInstalled && Selected.Id != "other"
+            Selected != null && !Selected.IsInstalled && Selected.Id != "generic"
                 ? Loc.Get("McpConnect.NotInstalled", Selected.DisplayName)
                 : null;
 

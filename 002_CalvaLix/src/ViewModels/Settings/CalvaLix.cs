@@ -84,13 +84,9 @@ namespace CalvaLix.ViewModels.Settings
         public string ClaudeCodeCommand => "claude mcp add --transport http calvalix " + McpBridge.ApiUrl + "/rpc --header " + TokenArgument;
 
         public string DesktopConfig =>
-            "{ \"mcpServers\": { \"calvalix\": { \"type\": \"http\", \"url\": \"" + (McpBridge.ApiUrl + "/rpc").Replace("127.0.0.1", "localhost") + "\", \"headers\": { " + (UsesLauncher ? string.Empty : "\"X-MCP-Token\": \"" + McpBridge.Token + "\"") + " } } } }";
+            "{ \"mcpServers\": { \"calvalix\": { \"type\": \"http\", \"url\": \"" + (McpBridge.ApiUrl + "/rpc").Replace("127.0.0.1", "localhost") + "\", \"headers\": { \"X-MCP-Token\": \"" + McpBridge.Token + "\" } } } }";
 
-        private static string TokenArgument => UsesLauncher
-            ? string.Empty
-            : "\"X-MCP-Token: " + McpBridge.Token + "\"";
-
-        private static bool UsesLauncher => McpClient.UsesLauncher;
+        private static string TokenArgument => "\"X-MCP-Token: " + McpBridge.Token + "\"";
 
         public ICommand CopyClaudeCodeCommand => new DelegateCommand(() => CopyText(ClaudeCodeCommand));
 

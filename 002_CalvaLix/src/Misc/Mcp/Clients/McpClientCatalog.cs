@@ -73,17 +73,17 @@ namespace CalvaLix.Misc.Mcp.Clients
         /// Connected by running a shell command, not by writing a file. The command appends --mcp-stdio
         /// only when the path is not the launcher, matching LaunchArguments.
         /// </summary>
-        private static McpClient ClaudeDesktop()
+        private static McpClient ClaudeCode()
         {
             var profile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
             var client = new McpClient
             {
-                Id = "claude-desktop",
-                Rank = 10,
+                Id = "claude-code",
+                Rank = 20,
                 LogoKey = "ai",
-                DisplayName = "Claude Desktop",
+                DisplayName = "Claude Code",
                 SetupKind = McpSetupKind.RunCommand,
-                HomeUrl = "https://claude.ai/download",
+                HomeUrl = "https://claude.com/product/claude-code",
                 CommandExecutable = "claude",
                 Command = "claude mcp add --scope user " + ServerName + " -- \"" + McpClient.ExecutablePath +
                           "\"" + (McpClient.UsesLauncher ? string.Empty : " --mcp-stdio"),
@@ -99,20 +99,20 @@ namespace CalvaLix.Misc.Mcp.Clients
             return client;
         }
 
-        private static McpClient ClaudeCode()
+        private static McpClient ClaudeDesktop()
         {
             var appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             var local = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             var configPath = Path.Combine(appData, "Claude", "claude_desktop_config.json");
             var client = new McpClient
             {
-                Id = "claude-code",
-                Rank = 20,
+                Id = "claude-desktop",
+                Rank = 10,
                 LogoKey = "ai",
-                DisplayName = "Claude Code",
+                DisplayName = "Claude Desktop",
                 SetupKind = McpSetupKind.WriteConfig,
                 ConfigPath = configPath,
-                HomeUrl = "https://claude.com/product/claude-code",
+                HomeUrl = "https://claude.ai/download",
                 DetectionPaths =
                 {
                     configPath,

@@ -7,8 +7,8 @@ using RalroRel.HttpServer;
 namespace CalvaLix.Services.StatusServer.Implementation
 {
     /// <summary>
-    /// Owns the HTTP listener lifecycle and the registered status handler.
-    /// The listener is started only when the setting is on, and started/stopped
+    /// Owns the registered status handler on the shared HTTP listener.
+    /// The page is served only when the setting is on, and added/removed
     /// live when the setting changes.
     /// </summary>
     public class StatusServerService : IStatusServerService
@@ -60,14 +60,9 @@ namespace CalvaLix.Services.StatusServer.Implementation
             if (!_isRunning)
                 return;
 
-            try
-            {
-                HttpServer.Stop();
-            }
-            catch { /* best effort */ }
-
-            // Cleared even when HttpServer.Stop throws, so the state always reads stopped
-            // afterwards.
+            // Only the page's handler goes: the MCP API is served by the same listener and stays up.
+            HttpServer.RemoveHandler(_handler);
+            _handler = null;
             _isRunning = false;
             _stateChanged?.Invoke(this, EventArgs.Empty);
         }
