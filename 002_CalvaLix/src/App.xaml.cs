@@ -76,7 +76,7 @@ namespace CalvaLix
 			var s = ContainerService.GetContainer().Resolve<ISettingService>().GetSettings<SettingsCommon>();
 			if (!String.IsNullOrEmpty(s.Skin))
 			{
-				AppSkin.Current.ChangeSkin(s.Skin);
+				AppSkin.Current.ChangeSkin(s.AutoChangeTheme ? SystemSkin() : s.Skin);
 			}
 			else
 			{
@@ -219,6 +219,17 @@ namespace CalvaLix
 			catch (Exception ex)
 			{
 				CalvaLixMcpHost.Log("Failed to start HTTP API", ex);
+			}
+		}
+
+		/// <summary>
+		/// The base skin of Windows' app theme (Personalize\AppsUseLightTheme: 0 is dark, else light).
+		/// </summary>
+		internal static string SystemSkin()
+		{
+			using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Themes\Personalize"))
+			{
+				return key?.GetValue("AppsUseLightTheme") is int light && light == 0 ? AppSkin.DarkBase : AppSkin.LightBase;
 			}
 		}
 

@@ -9,6 +9,7 @@ using CalvaLix.Models.Settings;
 using CalvaLix.Models.Sites;
 using CalvaLix.Requests.Notifications.Shell;
 using CalvaLix.Requests.Notifications.Sites;
+using CalvaLix.Requests.Notifications.Updates;
 using CalvaLix.Services.Notifications.Implementation;
 using CalvaLix.Services.Updates;
 using CalvaLix.Services.Updates.Implementation;
@@ -189,6 +190,22 @@ namespace CalvaLix.Tests
             {
                 Environment.SetEnvironmentVariable("CALVALIX_UPDATE_URL", null);
             }
+        }
+
+        [Fact]
+        public void UpdateNoticesFollowShowUpdateDetails()
+        {
+            var added = new List<NotificationAdded>();
+            _app.Triggers.Subscribe<NotificationAdded>(this, n => added.Add(n));
+            Settings<SettingsCommon>().AutoUpdates = false;
+            Settings<SettingsCommon>().ShowUpdateDetails = false;
+            var handler = new UpdateNotificationHandler(_app.Triggers, new NotificationService(_app.Triggers), _app.Settings, new UpdateService(_app.Triggers));
+
+            _app.Triggers.Push(new NewUpdateAvailable("99.1.0"));
+            _app.Triggers.Push(new AppUpdatedNotification("99.1.0"));
+
+            Assert.Empty(added);
+            GC.KeepAlive(handler);
         }
     }
 }

@@ -49,8 +49,8 @@ namespace CalvaLix.Models.Settings
 
             get
             {
-                // An unset method reads as "Post", but the field stays null.
-                return _method ?? "Post";
+                // An unset method reads as "POST", one of the page's choices, but the field stays null.
+                return _method ?? "POST";
             }
         }
     }

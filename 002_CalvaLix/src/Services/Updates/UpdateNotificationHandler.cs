@@ -41,16 +41,19 @@ namespace CalvaLix.Services.Updates
         {
             // The setting is read when each notification arrives, so a change takes effect on the
             // next announcement.
-            var autoUpdates = _settingService.GetSettings<SettingsCommon>().AutoUpdates;
+            var settings = _settingService.GetSettings<SettingsCommon>();
+            var autoUpdates = settings.AutoUpdates;
 
             var key = autoUpdates
                 ? TranslationKeys.Notifications.UpdateAvailableAutoApplyingMessage
                 : TranslationKeys.Notifications.UpdateAvailableManualMessage;
 
-            _notificationService.Add(
-                NotificationType.Information,
-                Loc.Get(TranslationKeys.Notifications.UpdateAvailableTitle),
-                Loc.Get(key, pUpdateAvailable.Version));
+            // The in-app notices are the update details that SettingsCommon.ShowUpdateDetails switches.
+            if (settings.ShowUpdateDetails)
+                _notificationService.Add(
+                    NotificationType.Information,
+                    Loc.Get(TranslationKeys.Notifications.UpdateAvailableTitle),
+                    Loc.Get(key, pUpdateAvailable.Version));
 
             // The notice is shown before the update starts, so it appears even if the update
             // fails.
@@ -64,6 +67,9 @@ namespace CalvaLix.Services.Updates
 
         private void OnAppUpdated()
         {
+            if (!_settingService.GetSettings<SettingsCommon>().ShowUpdateDetails)
+                return;
+
             _notificationService.Add(
                 NotificationType.Information,
                 Loc.Get(TranslationKeys.Notifications.AppUpdatedTitle),

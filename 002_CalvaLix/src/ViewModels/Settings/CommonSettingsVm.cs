@@ -85,6 +85,8 @@ namespace CalvaLix.ViewModels.Settings
             {
                 Settings.AutoChangeTheme = value;
                 RaisePropertyChanged(() => AutoChangeTheme);
+                // Ticked, the skin follows Windows' app theme; unticked, the skin stays as it is.
+                if (value) AppSkin.Current.ChangeSkin(App.SystemSkin());
             }
         }
 

@@ -47,7 +47,7 @@ namespace CalvaLix.Common.Services.Storage.Implementation
 
                 // The name goes straight into the connection string as a file path. It should be a
                 // plain file name.
-                var db = new LiteDb(new LiteDatabase(connStr));
+                var db = new LiteDb(new LiteDatabase(connStr) { UtcDate = true });
                 databases[dbName] = db;
                 return db;
             }
