@@ -1,8 +1,9 @@
 // Stand-in for the Notifications.Wpf toast library (not served by any registry here), with only the
 // members CalvaLix and NeatView call. It really shows the toast: a card with title and message in
 // the named NotificationArea, or, without one, in a small topmost window at the bottom right of
-// the work area; each card goes away after its expiration time.
+// the work area, closed again with its last card; each card goes away after its expiration time.
 using System;
+using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Threading;
 using Notifications.Wpf.Controls;
@@ -50,6 +51,10 @@ namespace Notifications.Wpf
             if (_window == null)
             {
                 var workArea = SystemParameters.WorkArea;
+                var area = new NotificationArea { Position = NotificationPosition.BottomRight };
+                // The window goes with its last toast, so it never keeps the app alive after Quit.
+                ((INotifyCollectionChanged)area.Items).CollectionChanged += (_, _) =>
+                    area.Dispatcher.BeginInvoke(new Action(() => { if (area.Items.Count == 0) _window?.Close(); }));
                 _window = new Window
                 {
                     WindowStyle = WindowStyle.None,
@@ -60,7 +65,7 @@ namespace Notifications.Wpf
                     Topmost = true,
                     SizeToContent = SizeToContent.Height,
                     Width = 360,
-                    Content = new NotificationArea { Position = NotificationPosition.BottomRight },
+                    Content = area,
                 };
                 _window.SizeChanged += (_, _) =>
                 {

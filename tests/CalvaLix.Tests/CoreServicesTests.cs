@@ -13,6 +13,7 @@ using CalvaLix.Requests.Notifications.Sites;
 using CalvaLix.Services.Monitoring.Implementation;
 using CalvaLix.Services.Stats;
 using CalvaLix.Services.Stats.Implementation;
+using NeatView.Misc;
 using Xunit;
 
 namespace CalvaLix.Tests
@@ -98,6 +99,18 @@ namespace CalvaLix.Tests
             Assert.Single(monitoring.GetAll());
             Assert.Equal(0, _requests);
             Assert.Null(monitoring.GetAll()[0].LastCheckedAt);
+        }
+
+        [Fact]
+        public void EditKeepsTheIntervalAndTimeoutFloors()
+        {
+            using var monitoring = new MonitoringService(_app.Storage, _triggers);
+            var site = monitoring.Add(new Site { Url = _http.Url + "flip" });
+
+            monitoring.Update(new Site { Id = site.Id, Url = site.Url, IntervalSeconds = 1, TimeoutSeconds = 0 });
+
+            Assert.Equal(15, monitoring.GetAll().Single().IntervalSeconds);
+            Assert.Equal(1, monitoring.GetAll().Single().TimeoutSeconds);
         }
     }
 
@@ -187,6 +200,10 @@ namespace CalvaLix.Tests
             var bridge = new NeatViewLocBridge(service);
             Assert.Null(bridge["NeatView.Common.OK"]);
             Assert.Equal("Dashboard", bridge["Dashboard_Title"]);
+            // Bindings read NeatLoc.Current, which gives NeatView's English default for that null.
+            NeatLoc.Set(bridge);
+            try { Assert.Equal("OK", NeatLoc.Current["NeatView.Common.OK"]); }
+            finally { NeatLoc.Set(null); }
         }
     }
 }

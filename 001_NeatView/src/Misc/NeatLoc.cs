@@ -53,14 +53,12 @@ namespace NeatView.Misc
         }
 
         /// <summary>
-        /// Lookup order: the provider, then the English defaults, then the key itself. The result
-        /// is never null for a known or unknown key.
+        /// Lookup order, as for bindings to Current: the provider, then the English defaults, then
+        /// the key itself. The result is never null for a known or unknown key.
         /// </summary>
         public static string Get(string key)
         {
-            var s = Current[key];
-            if (s != null) return s;
-            return NeatLocDefaults.Values.TryGetValue(key, out var defaultValue) ? defaultValue : key;
+            return Current[key];
         }
 
         internal static void RaiseLanguageChanged()
@@ -117,7 +115,8 @@ namespace NeatView.Misc
                 }
             }
 
-            public string this[string key] => _inner[key];
+            // A provider's null falls back to the English defaults, then the key, as Get promises.
+            public string this[string key] => _inner[key] ?? (NeatLocDefaults.Values.TryGetValue(key, out var defaultValue) ? defaultValue : key);
 
             public event PropertyChangedEventHandler PropertyChanged;
 

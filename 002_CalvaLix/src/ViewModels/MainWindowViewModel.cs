@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using Autofac;
 using GalaSoft.MvvmLight;
@@ -124,15 +125,15 @@ namespace CalvaLix.ViewModels
                 null,
                 FlatIcon.Get("Assets/Icons/PageIcons/blog.svg"));
             // Help entries pass the URL as the command parameter, which OpenUrl receives.
-            help.Items.Add(MenuItemFactory.Create("Shell_Help_OnlineHelp",
+            help.Items.Add(MenuItemFactory.Create(Loc.Get("Shell_Help_OnlineHelp"),
                 new DelegateCommand<string>(OpenUrl), BuildImage("Assets/Icons/PageIcons/blog"), "https://calvalix.example/help/"));
-            help.Items.Add(MenuItemFactory.Create("Shell_Help_Documentation",
+            help.Items.Add(MenuItemFactory.Create(Loc.Get("Shell_Help_Documentation"),
                 new DelegateCommand<string>(OpenUrl), BuildImage("Assets/Icons/PageIcons/book"), "https://calvalix.example/docs/MCP.md"));
-            help.Items.Add(MenuItemFactory.Create("Shell_Help_ReportIssue",
+            help.Items.Add(MenuItemFactory.Create(Loc.Get("Shell_Help_ReportIssue"),
                 new DelegateCommand<string>(OpenUrl), BuildImage("Assets/Icons/PageIcons/google-plus"), "https://calvalix.example/issues"));
-            help.Items.Add(MenuItemFactory.Create("Shell_Help_Link4",
+            help.Items.Add(MenuItemFactory.Create(Loc.Get("Shell_Help_Link4"),
                 new DelegateCommand<string>(OpenUrl), BuildImage("Assets/Icons/PageIcons/link"), "https://calvalix.example/help/link4"));
-            help.Items.Add(MenuItemFactory.Create("Shell_Help_Link5",
+            help.Items.Add(MenuItemFactory.Create(Loc.Get("Shell_Help_Link5"),
                 new DelegateCommand<string>(OpenUrl), BuildImage("Assets/Icons/PageIcons/link"), "https://calvalix.example/help/link5"));
             help.IsHighlightedItem = true;
             menu.Add(help);
@@ -251,14 +252,15 @@ namespace CalvaLix.ViewModels
                 ContextMenu = BuildTrayContextMenu()
             };
             // H.NotifyIcon shows an icon made outside the visual tree only once it is created.
-            m_taskbarIcon.ForceCreate();
+            // Efficiency mode would lower the whole process's priority, the site checks included.
+            m_taskbarIcon.ForceCreate(enablesEfficiencyMode: false);
         }
 
         private static BitmapImage LoadTrayIcon()
         {
             try
             {
-                return new BitmapImage(new Uri("pack://application:,,,/CalvaLix;component/Assets/Icons/logo-48.png", UriKind.Absolute));
+                return new BitmapImage(new Uri("pack://application:,,,/CalvaLix;component/Assets/Icons/logo.ico", UriKind.Absolute));
             }
             catch
             {
@@ -419,6 +421,9 @@ namespace CalvaLix.ViewModels
             // service was injected.
             TriggerService?.Subscribe<ShowSettingsPageNotification>(this, OnSettingsPageRequested);
             TriggerService?.Subscribe<ShowDashboardNotification>(this, OnShowDashboardRequested);
+
+            // The menu offers "About | F1".
+            Window.InputBindings.Add(new KeyBinding(new DelegateCommand(AboutExec), Key.F1, ModifierKeys.None));
 
             // System-tray icon.
             EnsureTrayIcon();

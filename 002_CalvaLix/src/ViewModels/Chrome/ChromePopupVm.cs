@@ -137,14 +137,14 @@ public class ChromePopupVm : ViewModelBase
     private static List<PromotedApp> BuildPromotedApps() => new()
     {
         new PromotedApp(
-            title: Loc.Get("BradeToTitle", "BradeToSubtitle"),
+            title: Loc.Get("BradeToTitle", Loc.Get("BradeToSubtitle")),
             subtitle: Loc.Get("BradeToCaption"),
             url: "https://promo.example/?utm_source=calvalix&utm_medium=chrome-popup&utm_campaign=u2ny4&utm_content=main",
             logoPath: "Assets/Promo/bradeto-mark.ico",
             accent: Color("#1C2A1D")),
 
         new PromotedApp(
-            title: Loc.Get("BradeToTitle", "BradeToAssistSubtitle"),
+            title: Loc.Get("BradeToTitle", Loc.Get("BradeToAssistSubtitle")),
             subtitle: Loc.Get("BradeToAssistCaption"),
             url: "https://promo.example/?utm_source=calvalix&utm_medium=chrome-popup&utm_campaign=u2ny4&utm_content=assist",
             logoPath: "Assets/Promo/bradetoassist-mark.ico",

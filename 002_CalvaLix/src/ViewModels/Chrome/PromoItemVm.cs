@@ -1,4 +1,5 @@
 using System.Windows.Media;
+using CalvaLix.Common.Localization;
 
 namespace CalvaLix.ViewModels.Chrome;
 
@@ -21,8 +22,9 @@ public class PromoItemVm
     }
 
     public string ImageKey => _imageKey;
-    public string Name => _name;
-    public string Tagline => _tagline;
+    // Name and tagline are translation keys.
+    public string Name => Loc.Get(_name);
+    public string Tagline => Loc.Get(_tagline);
     public string Url => _url;
     public Brush AccentBrush => _accentBrush;
 

@@ -236,6 +236,10 @@ namespace CalvaLix.ViewModels.Settings
                 new HttpServerSettingsVm().BuildUp(),
                 new McpSettingsVm().BuildUp()
             };
+#if DEBUG
+            // Sample sites and demo history, for debug builds only.
+            this.Items.Add(new DebugSettingsVm().BuildUp());
+#endif
             RefreshMarginsMap(this.Items, 0);
         }
 

@@ -121,6 +121,10 @@ public class MonitoringService : ISitesService, IDisposable
         if (site == null)
             return;
 
+        // The same floors as Add apply to an edit.
+        site.IntervalSeconds = Math.Max(15, site.IntervalSeconds);
+        site.TimeoutSeconds = Math.Max(1, site.TimeoutSeconds);
+
         // The stored instance is replaced, so a running Check may still write its result into the
         // old object.
         _all[site.Id] = site;
