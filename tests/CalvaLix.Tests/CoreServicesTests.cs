@@ -80,9 +80,11 @@ namespace CalvaLix.Tests
 
             var expected = monitoring.Add(new Site { Url = _http.Url + "down", ExpectedStatusCodes = new List<int> { 503 } });
             var slow = monitoring.Add(new Site { Url = _http.Url + "slow", TimeoutSeconds = 1 });
+            var json = monitoring.Add(new Site { Url = _http.Url + "flip", Method = "POST", Body = "{}", BodyContentType = "application/json; charset=utf-8" });
 
-            Assert.True(TempApp.WaitUntil(() => Pushed(expected).Count == 1 && Pushed(slow).Count == 1));
+            Assert.True(TempApp.WaitUntil(() => Pushed(expected).Count == 1 && Pushed(slow).Count == 1 && Pushed(json).Count == 1));
             Assert.Equal(SiteStatus.Online, expected.LastStatus);
+            Assert.Equal(SiteStatus.Online, json.LastStatus);
             Assert.Equal(SiteStatus.Offline, slow.LastStatus);
             Assert.Equal("Timeout", slow.LastError);
         }

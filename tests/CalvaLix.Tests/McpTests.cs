@@ -99,6 +99,34 @@ namespace CalvaLix.Tests
         }
 
         [Fact]
+        public void RequestLinesAreParsedOrTheConnectionClosed()
+        {
+            using (var client = new System.Net.Sockets.TcpClient("127.0.0.1", HttpServer.Port.Value))
+            {
+                client.GetStream().Write(new byte[] { 13, 10, 13, 10 }, 0, 4);
+                client.ReceiveTimeout = 10000;
+                Assert.Equal("", new StreamReader(client.GetStream()).ReadToEnd());
+            }
+
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                using var client = new System.Net.Sockets.TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+                var head = Encoding.ASCII.GetBytes("GET /status?password=pw HTTP/1.1\r\n\r\n");
+                client.GetStream().Write(head, 0, head.Length);
+                var request = new HttpRequest(listener.AcceptTcpClient());
+                Assert.Equal("status", request.Controller);
+                Assert.Equal("pw", request.QueryVariables["password"]);
+                request.Close();
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void McpRoutesNeedTheTokenAndServeTheToolSet()
         {
             var refused = JObject.Parse(Send(HttpMethod.Post, McpRoute + "/rpc", "{\"jsonrpc\":\"2.0\",\"id\":1,\"method\":\"tools/list\"}").Content.ReadAsStringAsync().Result);

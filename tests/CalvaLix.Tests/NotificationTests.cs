@@ -44,9 +44,9 @@ namespace CalvaLix.Tests
 
         private T Settings<T>() where T : CalvaLix.Common.Models.SettingsBase => _app.Settings.GetSettings<T>();
 
-        private void Push(SiteStatus from, SiteStatus to)
+        private void Push(SiteStatus from, SiteStatus to, string name = "Shop")
         {
-            var site = new Site { Id = "s1", Name = "Shop", Url = "http://127.0.0.1:1/shop", LastStatus = to, LastStatusCode = to == SiteStatus.Online ? 200 : 503 };
+            var site = new Site { Id = "s1", Name = name, Url = "http://127.0.0.1:1/shop", LastStatus = to, LastStatusCode = to == SiteStatus.Online ? 200 : 503 };
             _app.Triggers.Push(new SiteStatusUpdated(site, from));
         }
 
@@ -62,23 +62,34 @@ namespace CalvaLix.Tests
             var settings = Settings<SettingsWebhookNotifications>();
             settings.Url = _http.Url + "hook";
             settings.Method = "GET";
+            // A calendar other than the Gregorian one must not reach the UTC time that is sent.
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("th-TH");
+            try
+            {
+                Push(SiteStatus.Online, SiteStatus.Offline);
+                settings.Enabled = true;
+                Push(SiteStatus.Unknown, SiteStatus.Online);
+                Thread.Sleep(500);
+                Assert.Empty(Requests());
 
-            Push(SiteStatus.Online, SiteStatus.Offline);
-            settings.Enabled = true;
-            Push(SiteStatus.Unknown, SiteStatus.Online);
-            Thread.Sleep(500);
-            Assert.Empty(Requests());
+                Push(SiteStatus.Online, SiteStatus.Offline);
+                Assert.True(TempApp.WaitUntil(() => Requests().Count == 1));
+                Assert.StartsWith("GET /hook?siteId=s1&siteName=Shop&", Requests()[0]);
+                Assert.Contains("&previousStatus=Online&newStatus=Offline&statusCode=503&", Requests()[0]);
+                Assert.Contains("&checkedAt=" + DateTime.UtcNow.Year + "-", Requests()[0]);
 
-            Push(SiteStatus.Online, SiteStatus.Offline);
-            Assert.True(TempApp.WaitUntil(() => Requests().Count == 1));
-            Assert.StartsWith("GET /hook?siteId=s1&siteName=Shop&", Requests()[0]);
-            Assert.Contains("&previousStatus=Online&newStatus=Offline&statusCode=503&", Requests()[0]);
-
-            settings.Method = "POST";
-            Push(SiteStatus.Offline, SiteStatus.Online);
-            Assert.True(TempApp.WaitUntil(() => Requests().Count == 2));
-            Assert.StartsWith("POST /hook {\"siteId\":\"s1\",\"siteName\":\"Shop\"", Requests()[1]);
-            Assert.Contains("\"previousStatus\":\"Offline\",\"newStatus\":\"Online\",\"statusCode\":200,", Requests()[1]);
+                settings.Method = "POST";
+                Push(SiteStatus.Offline, SiteStatus.Online);
+                Assert.True(TempApp.WaitUntil(() => Requests().Count == 2));
+                Assert.StartsWith("POST /hook {\"siteId\":\"s1\",\"siteName\":\"Shop\"", Requests()[1]);
+                Assert.Contains("\"previousStatus\":\"Offline\",\"newStatus\":\"Online\",\"statusCode\":200,", Requests()[1]);
+                Assert.Contains("\"checkedAt\":\"" + DateTime.UtcNow.Year + "-", Requests()[1]);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -158,10 +169,11 @@ namespace CalvaLix.Tests
             settings.Arguments = "\"{siteName}\" {status} {statusCode}";
             settings.Enabled = true;
 
-            Push(SiteStatus.Online, SiteStatus.Offline);
+            // A trailing backslash stays in its quoted argument.
+            Push(SiteStatus.Online, SiteStatus.Offline, "Shop\\");
 
             Assert.True(TempApp.WaitUntil(() => File.Exists(output) && File.ReadAllText(output).Length > 0));
-            Assert.Equal("Shop|Offline|503|", File.ReadAllText(output));
+            Assert.Equal("Shop\\|Offline|503|", File.ReadAllText(output));
         }
 
         [Fact]

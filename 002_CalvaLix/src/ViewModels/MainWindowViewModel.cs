@@ -167,7 +167,7 @@ namespace CalvaLix.ViewModels
         {
             if (string.IsNullOrEmpty(url)) return;
             // Launch failures are swallowed so a bad link cannot crash the menu command.
-            try { Process.Start(url); } catch { /* nothing actionable */ }
+            try { Process.Start(new ProcessStartInfo(url) { UseShellExecute = true }); } catch { /* nothing actionable */ }
         }
 
         private void ShowDashboardExec()

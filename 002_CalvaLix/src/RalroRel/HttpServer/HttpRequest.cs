@@ -53,7 +53,7 @@ namespace RalroRel.HttpServer
             Path = requestLine.Split(' ')[1];
 
             string relativePath = Path.TrimStart('/');
-            Controller = relativePath.Split('/')[0];
+            Controller = relativePath.Split('/', '?')[0];
             Path = relativePath.Substring(Controller.Length);
 
             if (Path.Contains('?'))

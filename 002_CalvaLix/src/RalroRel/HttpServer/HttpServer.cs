@@ -221,6 +221,7 @@ namespace RalroRel.HttpServer
             }
             catch (Exception ex)
             {
+                client.Close();
                 if (method != null)
                 {
                     await method.Controller.LogRequestError(ex);

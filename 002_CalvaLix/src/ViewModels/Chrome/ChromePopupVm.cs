@@ -233,7 +233,7 @@ public class ChromePopupVm : ViewModelBase
         // that a click never crashes the app.
         try
         {
-            System.Diagnostics.Process.Start(CurrentApp.Url);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(CurrentApp.Url) { UseShellExecute = true });
         }
         catch
         {

@@ -94,6 +94,6 @@ public class PromoCardVm : ViewModelBase, IDisposable
         var url = Current?.Url;
         if (string.IsNullOrEmpty(url)) return;
         // Launch failures are ignored so that a click cannot crash the app.
-        try { System.Diagnostics.Process.Start(url); } catch { /* ignore */ }
+        try { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true }); } catch { /* ignore */ }
     }
 }

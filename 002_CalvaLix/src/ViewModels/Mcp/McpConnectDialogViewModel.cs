@@ -223,7 +223,7 @@ namespace CalvaLix.ViewModels.Mcp
             try
             {
                 if (!string.IsNullOrEmpty(Selected?.HomeUrl))
-                    Process.Start(Selected.HomeUrl);
+                    Process.Start(new ProcessStartInfo(Selected.HomeUrl) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -516,7 +516,7 @@ namespace CalvaLix.ViewModels.Settings
             {
                 // Starting the URL opens it through the shell's default browser. Any failure is
                 // swallowed, so the click simply does nothing.
-                System.Diagnostics.Process.Start(url);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
             }
             catch
             {
@@ -641,8 +641,14 @@ namespace CalvaLix.ViewModels.Settings
                 if (!System.String.IsNullOrWhiteSpace(this.Path))
                 {
                     // Starts browsing in the folder of the current program. GetDirectoryName
-                    // throws on a path with invalid characters, and nothing here catches that.
-                    dialog.InitialDirectory = System.IO.Path.GetDirectoryName(this.Path);
+                    // throws on a path with invalid characters; the dialog then opens where it would.
+                    try
+                    {
+                        dialog.InitialDirectory = System.IO.Path.GetDirectoryName(this.Path);
+                    }
+                    catch (System.ArgumentException)
+                    {
+                    }
                 }
                 if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {

@@ -201,13 +201,13 @@ namespace CalvaLix.ViewModels.Settings
             }
             catch (HttpRequestException)
             {
-                // Network failures are reported as "no sender" instead of throwing, so the caller
-                // shows the connect help and not the failure dialog.
-                return (null, (null, null));
+                // Network failures and error answers, such as a wrong token, reach the caller, which
+                // shows the failure dialog and not the connect help.
+                throw;
             }
             catch (IOException)
             {
-                return (null, (null, null));
+                throw;
             }
 
             // Matches only a "from" object whose keys appear in exactly this order (id, is_bot

@@ -26,8 +26,7 @@ namespace CalvaLix.Common.Services.Implementation
 
             foreach (var sub in snapshot)
             {
-                // Dead subscribers are skipped but stay in the list. They are removed only through
-                // Unsubscribe calls with the same account.
+                // Dead subscribers are skipped here; the next Subscribe for this type removes them.
                 if (!sub.Account.IsAlive)
                     continue;
                 try
@@ -60,6 +59,7 @@ namespace CalvaLix.Common.Services.Implementation
                 if (subs.Any(s => s.Account.Target == account && Equals(s.Action, action)))
                     return;
 
+                subs.RemoveAll(s => !s.Account.IsAlive);
                 subs.Add(new Subscription
                 {
                     Account = new WeakReference(account),

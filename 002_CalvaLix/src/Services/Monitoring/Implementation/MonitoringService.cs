@@ -320,7 +320,12 @@ public class MonitoringService : ISitesService, IDisposable
         if (!string.IsNullOrEmpty(site.Body) && (methodName == "POST" || methodName == "PUT" || methodName == "PATCH" || methodName == "DELETE"))
         {
             var contentType = string.IsNullOrWhiteSpace(site.BodyContentType) ? "text/plain" : site.BodyContentType.Trim();
-            request.Content = new StringContent(site.Body, Encoding.UTF8, contentType);
+            // The configured type may carry parameters such as a charset; the body is sent as
+            // UTF-8, so that is the charset given.
+            var mediaType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse(contentType);
+            mediaType.CharSet = Encoding.UTF8.WebName;
+            request.Content = new StringContent(site.Body, Encoding.UTF8);
+            request.Content.Headers.ContentType = mediaType;
         }
 
         return request;

@@ -72,7 +72,7 @@ public class LocalAppNotificationService : INotificationChannel
                 UseShellExecute = false,
                 CreateNoWindow = true
             };
-            Process.Start(startInfo);
+            Process.Start(startInfo)?.Dispose();
         }
         catch (Exception)
         {
@@ -100,13 +100,14 @@ public class LocalAppNotificationService : INotificationChannel
             .Replace("{statusCode}", notification.StatusCode?.ToString(CultureInfo.InvariantCulture) ?? string.Empty)
             .Replace("{responseTimeMs}", notification.ResponseTimeMs?.ToString(CultureInfo.InvariantCulture) ?? string.Empty)
             .Replace("{error}", Value(notification.Error))
-            .Replace("{checkedAt}", notification.CheckedAt.ToString(AppStrings.ModelsUtcIso));
+            .Replace("{checkedAt}", notification.CheckedAt.ToString(AppStrings.ModelsUtcIso, CultureInfo.InvariantCulture));
     }
 
     private static string EscapeQuotes(string text)
     {
-        // Backslashes before a quote are doubled and the quote gets its own backslash, e.g. a\"
-        // becomes a\\\", so the backslashes stay literal and the quote stays literal.
-        return Regex.Replace(text, @"(\\*)""", match => match.Groups[1].Value + match.Groups[1].Value + "\\\"");
+        // Backslashes before a quote or at the end are doubled and the quote gets its own
+        // backslash, e.g. a\" becomes a\\\" and a\ becomes a\\, so the backslashes stay literal, the
+        // quote stays literal and a closing quote after the value still closes the argument.
+        return Regex.Replace(text, @"(\\*)(""|\z)", match => match.Groups[1].Value + match.Groups[1].Value + (match.Groups[2].Length > 0 ? "\\\"" : string.Empty));
     }
 }

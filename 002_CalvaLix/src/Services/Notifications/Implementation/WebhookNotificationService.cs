@@ -141,7 +141,7 @@ namespace CalvaLix.Services.Notifications.Implementation
             sb.Append(',');
             // The "Z" is a literal suffix and is only correct if CheckedAt already holds UTC; no
             // conversion happens here.
-            AppendPair(sb, "checkedAt", message.CheckedAt.ToString("yyyy-MM-ddTHH:mm:ssZ"));
+            AppendPair(sb, "checkedAt", message.CheckedAt.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
             sb.Append('}');
 
             return sb.ToString();
@@ -192,7 +192,7 @@ namespace CalvaLix.Services.Notifications.Implementation
             if (!string.IsNullOrEmpty(message.Error))
                 sb.Append("&error=").Append(WebUtility.UrlEncode(message.Error));
 
-            sb.Append("&checkedAt=").Append(WebUtility.UrlEncode(message.CheckedAt.ToString("yyyy-MM-ddTHH:mm:ssZ")));
+            sb.Append("&checkedAt=").Append(WebUtility.UrlEncode(message.CheckedAt.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture)));
 
             return sb.ToString();
         }

@@ -142,9 +142,9 @@ namespace CalvaLix.Services.Stats.Implementation
 
                 var inBucket = transitions.Where(e => e.At >= windowStart && e.At < windowEnd).OrderBy(e => e.At).ToList();
 
-                // Uses the bucket start, not windowStart, so a change between the start of the
-                // hour and the add time sets the opening state.
-                var carried = StateAt(transitions, bucket.StartUtc);
+                // Uses windowStart, so a change between the start of the hour and the add time
+                // sets the opening state.
+                var carried = StateAt(transitions, windowStart);
                 var state = carried.HasValue ? carried : stateBefore;
                 int offline = OfflineSeconds(state, inBucket, windowStart, windowEnd);
                 // At least one second, so a zero-length window cannot make the 50% threshold below
