@@ -129,6 +129,8 @@ public sealed partial class ChildWindowControl
 		using (var stream = new MemoryStream())
 		{
 			pngImage.Save(stream);
+			// Saving leaves the position at the end; decoding reads from the start.
+			stream.Position = 0;
 			// OnLoad decodes the whole image before the stream is disposed at the end of the using
 			// block; otherwise the image would read from a closed stream.
 			image.Source = BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);

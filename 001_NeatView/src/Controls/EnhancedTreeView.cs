@@ -139,7 +139,12 @@ namespace NeatView.Controls
                 if (tvi != null)
                 {
                     List<NeatView.Misc.MenuItem> items = this.ItemContextMenuCallback(tvi);
-                    if (items == null || !items.Any()) return;
+                    // With no items the menu attached on an earlier click is dropped, so it no longer opens.
+                    if (items == null || !items.Any())
+                    {
+                        if (tvi.Template.FindName("Container", tvi) is System.Windows.Controls.Grid container) container.ContextMenu = null;
+                        return;
+                    }
                     ContextMenu ctxMenu = new ContextMenu();
                     // Highlight follows the menu's lifetime, so it clears however the menu is
                     // closed.

@@ -114,8 +114,9 @@ namespace NeatView.Controls
         }
 
         /// <summary>
-        /// Stores each shape's current fill in Tag before painting, so ResetColor can put it back.
-        /// Calling it twice stores the forced brush and loses the first fill.
+        /// Stores each shape's current fill, or its stroke when Paint changes the stroke, in Tag
+        /// before painting, so ResetColor can put it back. Calling it twice stores the forced brush
+        /// and loses the first one.
         /// </summary>
         public void ForceRepaint(Brush brush)
         {
@@ -123,7 +124,8 @@ namespace NeatView.Controls
                 foreach (var shape in canvas.Children.OfType<Shape>())
                 {
                     // Tag is overwritten here, so any other use of a shape's Tag is lost.
-                    shape.Tag = shape.Fill;
+                    shape.Tag = shape.Stroke != null && shape.Stroke != Brushes.Transparent && shape.StrokeThickness > 0
+                        && (shape.Fill == null || shape.Fill == Brushes.Transparent) ? shape.Stroke : shape.Fill;
                     Paint(shape, brush);
                 }
         }

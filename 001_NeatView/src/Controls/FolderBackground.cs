@@ -428,6 +428,10 @@ namespace NeatView.Controls
 
             // Same spacing horizontally and vertically; odd rows are offset by half a cell.
             double spacing = halfSpread / 0.64;
+            // A zero or negative spacing (IconSize 0, or a very low SizeVariation) would never
+            // advance the loops below.
+            if (spacing <= 0)
+                return;
 
             // Small random offset of each icon from its cell center.
             double jitter = spacing * 0.18;

@@ -142,7 +142,7 @@ namespace NeatView.Controls
 				ItemClickCommand?.Execute(e);
 			}
 
-			base.OnMouseLeftButtonDown(e);
+			base.OnPreviewMouseLeftButtonDown(e);
 		}
 
 

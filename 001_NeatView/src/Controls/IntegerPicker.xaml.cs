@@ -91,8 +91,9 @@ namespace NeatView.Controls {
         
         /// <summary>
         /// Empty text, and a lone "-" when Min is negative, are allowed as states while typing.
-        /// Other text that does not parse, or falls outside Min to Max, returns the current text,
-        /// so that keystroke has no effect.
+        /// Other text that does not parse, or that more digits could not bring back into Min to
+        /// Max, returns the current text, so that keystroke has no effect. A value short of the
+        /// range, such as the "1" of "15" with Min 10, is kept and clamped when focus is lost.
         /// </summary>
         private static object CoerceIntegerTextValue(DependencyObject d, object value) {
             var picker = (IntegerPicker)d;
@@ -110,7 +111,7 @@ namespace NeatView.Controls {
                 return picker.IntegerText;
             }
             
-            if (val < picker.Min || val > picker.Max) {
+            if ((val < picker.Min && val < 0) || (val > picker.Max && val >= 0)) {
                 return picker.IntegerText;
             }
             return newString;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -295,7 +296,10 @@ namespace NeatView.Controls
 
             if (_itemsControl == null)
             {
-                return availableSize;
+                // A measure result may not be infinite, as at the end below.
+                return new Size(
+                    double.IsInfinity(availableSize.Width) ? 0 : availableSize.Width,
+                    double.IsInfinity(availableSize.Height) ? 0 : availableSize.Height);
             }
 
             _isInMeasure = true;
@@ -322,7 +326,8 @@ namespace NeatView.Controls
             // and a row below. Example: offset 250, height 300 and ItemHeight 100 give first
             // visible row 2 and realized rows 1 to 6. With 4 columns that is items 4 to 27, cut to
             // itemCount - 1.
-            int visibleRowCount = (int)System.Math.Ceiling(availableSize.Height / ItemHeight) + 2;
+            // An unbounded height shows every row.
+            int visibleRowCount = double.IsInfinity(availableSize.Height) ? totalRows : (int)System.Math.Ceiling(availableSize.Height / ItemHeight) + 2;
             int lastRealizedRow = System.Math.Min(firstRealizedRow + visibleRowCount, totalRows - 1);
 
             // Map row boundaries to item-index boundaries.
@@ -447,11 +452,13 @@ namespace NeatView.Controls
 
         /// <summary>
         /// Any change to the items re-runs measure, which recomputes rows, the realized range and
-        /// the extent.
+        /// the extent. The containers of removed or replaced items leave the panel first.
         /// </summary>
         protected override void OnItemsChanged(object sender, ItemsChangedEventArgs args)
         {
             base.OnItemsChanged(sender, args);
+            if ((args.Action == NotifyCollectionChangedAction.Remove || args.Action == NotifyCollectionChangedAction.Replace) && args.ItemUICount > 0)
+                RemoveInternalChildRange(args.Position.Index, args.ItemUICount);
             InvalidateMeasure();
         }
 
@@ -535,7 +542,10 @@ namespace NeatView.Controls
         #region DEPENDENCY_PROPERTIES_EVENTS
         private static void HandleItemDimensionChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as RowVirtualizingWrapPanel)?.InvalidateMeasure();
+            if (d is not RowVirtualizingWrapPanel panel) return;
+            // A new cell size measures every realized child again, as a new column count does.
+            panel._lastItemsPerRow = 0;
+            panel.InvalidateMeasure();
         }
         #endregion
 

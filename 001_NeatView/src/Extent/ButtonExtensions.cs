@@ -100,43 +100,42 @@ namespace NeatView.Extent
             if (source is not Button sender)
                 return;
 
-            // Only the first assignment wires the click handler; later changes are ignored, so the
-            // dialog captured here stays the one shown.
-            if (args.OldValue != null)
-                return;
-
+            // The one click handler reads the dialog at click time, so a change shows the new
+            // dialog, and clearing the property removes the handler.
+            sender.Click -= PopupDialogButton_Click;
             sender.SetValue(DropdownArrowProperty, args.NewValue is not null);
-            sender.SetValue(ContextMenuService.IsEnabledProperty, false);
+            sender.SetValue(ContextMenuService.IsEnabledProperty, args.NewValue is null);
+            if (args.NewValue is not null)
+                sender.Click += PopupDialogButton_Click;
+        }
 
-            var dialog = args.NewValue as DialogViewModel;
+        private static void PopupDialogButton_Click(object o, RoutedEventArgs eventArgs)
+        {
+            var sender = (Button)o;
+            var dialog = GetPopupDialog(sender);
             // Each click builds a fresh popup and overlay and records that popup on the dialog,
             // replacing any earlier one.
-            sender.Click += (o, eventArgs) =>
+            Popup popup = new Popup();
+            dialog.RelatedPopup = popup;
+            var overlay = new Controls.SubDialogOverlay();
+
+            Border border = new Border()
             {
-
-                Popup popup = new Popup();
-                dialog.RelatedPopup = popup;
-                var overlay = new Controls.SubDialogOverlay();
-
-                Border border = new Border()
-                {
-                    Child = overlay,
-                    Padding = new Thickness(8),
-                };
-
-
-                border.Style = Application.Current.FindResource("PopupBorderAdornerStyle") as Style;
-                popup.Child = border;
-                popup.AllowsTransparency = true;
-
-                overlay.ShowStaticDialog(dialog, true, null);
-
-                popup.PlacementTarget = sender;
-                // StaysOpen false lets a click outside the popup close it.
-                popup.StaysOpen = false;
-                popup.IsOpen = true;
-
+                Child = overlay,
+                Padding = new Thickness(8),
             };
+
+
+            border.Style = Application.Current.FindResource("PopupBorderAdornerStyle") as Style;
+            popup.Child = border;
+            popup.AllowsTransparency = true;
+
+            overlay.ShowStaticDialog(dialog, true, null);
+
+            popup.PlacementTarget = sender;
+            // StaysOpen false lets a click outside the popup close it.
+            popup.StaysOpen = false;
+            popup.IsOpen = true;
         }
 
 
@@ -290,13 +289,15 @@ namespace NeatView.Extent
         {
             if (menu is null) return;
 
+            // Taken before ItemsSource is cleared, which empties Items.
+            var items = menu.Items.OfType<Misc.MenuItem>().ToList();
             menu.PlacementTarget = null;
             menu.ItemsSource = null;
 
             // Clear command references
             if (menu.Items != null)
             {
-                foreach (var item in menu.Items.OfType<Misc.MenuItem>())
+                foreach (var item in items)
                 {
                     item.Command = null;
                     item.CommandParameter = null;
@@ -325,23 +326,27 @@ namespace NeatView.Extent
         public static void SetIsExpanderButton(DependencyObject element, bool value) => element.SetValue(IsExpanderButtonProperty, value);
         public static bool GetIsExpanderButton(DependencyObject element) => (bool)element.GetValue(IsExpanderButtonProperty);
         /// <summary>
-        /// Each change to the property adds another click handler, even when the new value is
-        /// false, so changing it more than once toggles the expander several times per click.
+        /// True adds the one click handler and false removes it, however often the property
+        /// changes.
         /// </summary>
         private static void IsExpanderButtonChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if (d is not Button sender)
                 return;         
 
-            // Toggles the nearest Expander above the button, and does nothing when there is none.
-            sender.Click += (o, eventArgs) =>
+            sender.Click -= ExpanderButton_Click;
+            if ((bool)e.NewValue)
+                sender.Click += ExpanderButton_Click;
+        }
+
+        // Toggles the nearest Expander above the button, and does nothing when there is none.
+        private static void ExpanderButton_Click(object o, RoutedEventArgs eventArgs)
+        {
+            var expander = Misc.GuiUtils.FindParent<Expander>((DependencyObject)o);
+            if(expander is not null)
             {
-                var expander = Misc.GuiUtils.FindParent<Expander>(sender);
-                if(expander is not null)
-                {
-                    expander.IsExpanded = !expander.IsExpanded;
-                }
-            };
+                expander.IsExpanded = !expander.IsExpanded;
+            }
         }
 
         public static readonly DependencyProperty IsBorderlessProperty =
@@ -356,27 +361,29 @@ namespace NeatView.Extent
         public static bool GetIsChecked(DependencyObject element) => (bool)element.GetValue(IsCheckedProperty);
 
         /// <summary>
-        /// Like the expander case, every change of the property adds another click handler
-        /// regardless of the new value.
+        /// Like the expander case, true adds the one click handler and false removes it.
         /// </summary>
         private static void IsToogleButtonChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if (d is not Button sender)
                 return;
 
-            sender.Click += (o, eventArgs) =>
-            {
-                // update IsChecked property
-                sender.SetCurrentValue(IsCheckedProperty, !GetIsChecked(d));
+            sender.Click -= ToggleButton_Click;
+            if ((bool)e.NewValue)
+                sender.Click += ToggleButton_Click;
+        }
 
-                // update source if regualar button is bound               
-                var bindingExpression = sender.GetBindingExpression(IsCheckedProperty);
-                // Pushes the flipped value back to the bound source, which may be needed when the
-                // binding does not update its source by itself.
-                bindingExpression?.UpdateSource();
-            };
+        private static void ToggleButton_Click(object o, RoutedEventArgs eventArgs)
+        {
+            var sender = (Button)o;
+            // update IsChecked property
+            sender.SetCurrentValue(IsCheckedProperty, !GetIsChecked(sender));
 
-
+            // update source if regualar button is bound               
+            var bindingExpression = sender.GetBindingExpression(IsCheckedProperty);
+            // Pushes the flipped value back to the bound source, which may be needed when the
+            // binding does not update its source by itself.
+            bindingExpression?.UpdateSource();
         }
         public static readonly DependencyProperty HighlightBaseColorProperty =
            DependencyProperty.RegisterAttached("HighlightBaseColor", typeof(Brush), typeof(ButtonExtensions), new PropertyMetadata(null));
@@ -408,12 +415,19 @@ namespace NeatView.Extent
         public static bool GetCustomContent(DependencyObject element) => (bool)element.GetValue(CustomContentProperty);
 
         /// <summary>
+        /// The real icon and content of each button with a swap still waiting, with the number of
+        /// waiting swaps, so overlapping swaps restore the real one and only the last restores it.
+        /// </summary>
+        private static readonly Dictionary<Button, (object Original, int Pending)> _iconSwaps = new();
+        private static readonly Dictionary<Button, (object Original, int Pending)> _contentSwaps = new();
+
+        /// <summary>
         /// Shows another icon for durationMs milliseconds, then puts the original image back.
         /// Throws when the colour string is not a valid colour.
         /// </summary>
         public static async Task TemporarilyChangeIconAsync(Button button, string temporaryIconName, string hexColor = null, int durationMs = 1000, int iconSize = 16)
         {
-            var originalIcon = GetImage(button);
+            var originalIcon = _iconSwaps.TryGetValue(button, out var swap) ? swap.Original : GetImage(button);
 
             // Pinning the width to its current size keeps the button from resizing while the icon
             // is swapped.
@@ -431,9 +445,18 @@ namespace NeatView.Extent
             }
 
             SetImage(button, icon);
+            _iconSwaps[button] = (originalIcon, swap.Pending + 1);
 
             // Wait
             await Task.Delay(durationMs);
+
+            swap = _iconSwaps[button];
+            if (swap.Pending > 1)
+            {
+                _iconSwaps[button] = (originalIcon, swap.Pending - 1);
+                return;
+            }
+            _iconSwaps.Remove(button);
 
             // Restore original icon
             SetImage(button, originalIcon);
@@ -450,7 +473,8 @@ namespace NeatView.Extent
             if (button is null)
                 throw new ArgumentNullException(nameof(button));
 
-            var originalContent = button.Content;
+            var originalContent = _contentSwaps.TryGetValue(button, out var swap) ? swap.Original : button.Content;
+            _contentSwaps[button] = (originalContent, swap.Pending + 1);
 
             if (preserveWidth)
             {
@@ -467,12 +491,22 @@ namespace NeatView.Extent
             }
             finally
             {
-                // Restore original content
-                button.Content = originalContent;
-
-                if (preserveWidth)
+                swap = _contentSwaps[button];
+                if (swap.Pending > 1)
                 {
-                    button.SetValue(FrameworkElement.WidthProperty, DependencyProperty.UnsetValue);
+                    _contentSwaps[button] = (originalContent, swap.Pending - 1);
+                }
+                else
+                {
+                    _contentSwaps.Remove(button);
+
+                    // Restore original content
+                    button.Content = originalContent;
+
+                    if (preserveWidth)
+                    {
+                        button.SetValue(FrameworkElement.WidthProperty, DependencyProperty.UnsetValue);
+                    }
                 }
             }
         }

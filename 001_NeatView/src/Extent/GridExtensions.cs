@@ -46,11 +46,12 @@ namespace NeatView.Extent
         {
             if (d is UIElement element)
             {
-                if (e.NewValue != null)
+                // Only the first command subscribes; a change to another command keeps the one handler.
+                if (e.NewValue != null && e.OldValue == null)
                 {
                     element.PreviewMouseLeftButtonDown += OnMouseLeftButtonDown;
                 }
-                else
+                else if (e.NewValue == null)
                 {
                     element.PreviewMouseLeftButtonDown -= OnMouseLeftButtonDown;
                 }

@@ -38,7 +38,7 @@ namespace NeatView.Extent
             // ignored.
             if (Uri.IsWellFormedUriString(link, UriKind.Absolute))
             {
-                Process.Start(link);
+                Process.Start(new ProcessStartInfo(link) { UseShellExecute = true });
             }
         }
 

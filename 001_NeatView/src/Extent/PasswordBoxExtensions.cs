@@ -30,9 +30,14 @@ namespace NeatView.Extent
         /// <param name="e"></param>
         private static void PropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            // Only Buttons get the reveal behaviour; the value itself is not checked, so setting
-            // it to false still subscribes, and every change adds the handlers again.
+            // Only Buttons get the reveal behaviour. The handlers are removed first, so a change
+            // never adds them twice, and false leaves them off.
             if (!(d is Button b)) return;
+
+            b.PreviewMouseDown -= MouseDown;
+            b.PreviewMouseUp -= MouseUp;
+            b.LostMouseCapture -= OnLostCapture;
+            if (!(bool)e.NewValue) return;
 
             b.PreviewMouseDown += MouseDown;
             b.PreviewMouseUp += MouseUp;

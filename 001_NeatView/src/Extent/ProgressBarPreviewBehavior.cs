@@ -131,12 +131,16 @@ namespace NeatView.Extent
                     // Ensure tooltip is hidden when preview is disabled
                     if (progressBar.Template != null)
                     {
-                        // Template parts are optional; the tooltip is only hidden when a
-                        // TooltipRectangle exists.
+                        // Template parts are optional; the rectangle and the text are each hidden
+                        // when they exist.
                         var tooltipRectangle = progressBar.Template.FindName("TooltipRectangle", progressBar) as Rectangle;
                         if (tooltipRectangle != null)
                         {
                             tooltipRectangle.Visibility = Visibility.Collapsed;
+                        }
+                        if (progressBar.Template.FindName("TooltipText", progressBar) is TextBlock tooltipText)
+                        {
+                            tooltipText.Visibility = Visibility.Collapsed;
                         }
                     }
                 }

@@ -48,8 +48,8 @@ public static class ShortcutCaptureBehavior
     public static void SetEnableShortcutCapture(DependencyObject obj, bool value) => obj.SetValue(EnableShortcutCaptureProperty, value);
 
     /// <summary>
-    /// Keyed by the TextBox itself, so the static map holds every box still enabled; entries go
-    /// only when capture is switched off, which Unloaded also does.
+    /// Keyed by the TextBox itself; the static map holds each enabled box until capture is
+    /// switched off or the box is unloaded.
     /// </summary>
     private static readonly Dictionary<TextBox, KeyEventHandler> _eventHandlers = new Dictionary<TextBox, KeyEventHandler>();
 
@@ -96,6 +96,11 @@ public static class ShortcutCaptureBehavior
                 textBox.PreviewKeyDown -= handler;
                 _eventHandlers.Remove(textBox);
             }
+            else
+            {
+                // An unloaded box has left the map but still holds its handler.
+                textBox.PreviewKeyDown -= TextBox_PreviewKeyDown;
+            }
 
             textBox.GotFocus -= TextBox_GotFocus;
             textBox.LostFocus -= TextBox_LostFocus;
@@ -128,7 +133,9 @@ public static class ShortcutCaptureBehavior
             // still reach PreviewKeyDown.
             textBox.IsReadOnly = true;
             textBox.Cursor = Cursors.Hand;
-            textBox.Background = Brushes.Transparent; // 保持默认背景
+            // A focused box keeps the highlight that GotFocus gave it.
+            if (!textBox.IsFocused)
+                textBox.Background = Brushes.Transparent; // 保持默认背景
         }
     }
 
@@ -173,10 +180,9 @@ public static class ShortcutCaptureBehavior
     {
         if (sender is TextBox textBox)
         {
-            // Unloading clears the property, which runs the disable path: handlers go and the box
-            // leaves the static map. A box that is loaded again will not capture unless the
-            // property is set once more.
-            SetEnableShortcutCapture(textBox, false);
+            // Unloading only takes the box out of the static map; its handlers and the property
+            // stay, so a box that is loaded again, in a tab or template, still captures.
+            _eventHandlers.Remove(textBox);
         }
     }
 
@@ -443,6 +449,7 @@ public static class ShortcutCaptureBehavior
             Key.Oem4 => "[",        // [ {
             Key.Oem6 => "]",        // ] }
             Key.Oem102 => "\\",     // \ |
+            Key.Oem5 => "\\",       // \ | on the standard keyboard
             Key.Oem7 => "'",        // ' "
             Key.OemComma => ",",    // , <
             Key.OemPeriod => ".",   // . >

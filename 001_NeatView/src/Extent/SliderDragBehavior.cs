@@ -85,6 +85,10 @@ public static class SliderDragBehavior
         if (sender is not Slider slider)
             return;
 
+        // A drag on the Thumb holds its own capture and needs the button-up itself.
+        if (!slider.IsMouseCaptured)
+            return;
+
         slider.ReleaseMouseCapture();
         e.Handled = true;
     }
@@ -110,6 +114,10 @@ public static class SliderDragBehavior
         double ratio = isVertical
             ? 1.0 - (position.Y / length)
             : position.X / length;
+
+        // A reversed slider has Minimum at the other end.
+        if (slider.IsDirectionReversed)
+            ratio = 1.0 - ratio;
 
         // Clamped so a drag past either end stays at Minimum or Maximum.
         ratio = Clamp(ratio, 0.0, 1.0);

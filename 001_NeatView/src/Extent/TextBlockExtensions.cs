@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Media;
 
 namespace NeatView.Extent;
@@ -15,6 +16,14 @@ public static class TextBlockExtensions
             typeof(bool),
             typeof(TextBlockExtensions),
             new PropertyMetadata(false, OnAutoToolTipChanged));
+
+    /// <summary>
+    /// Bound to the TextBlock's own Text while AutoToolTip is on, so a new text updates the
+    /// tooltip even when the size stays the same.
+    /// </summary>
+    private static readonly DependencyProperty WatchedTextProperty =
+        DependencyProperty.RegisterAttached("WatchedText", typeof(string), typeof(TextBlockExtensions),
+            new PropertyMetadata(null, (d, _) => Update((TextBlock)d)));
 
     public static void SetAutoToolTip(DependencyObject element, bool value)
     {
@@ -39,12 +48,14 @@ public static class TextBlockExtensions
         if (!(bool)e.NewValue)
         {
             // Turning the property off also clears any tooltip set by other code.
+            BindingOperations.ClearBinding(textBlock, WatchedTextProperty);
             ToolTipService.SetToolTip(textBlock, null);
         }
         else
         {
             textBlock.SizeChanged += OnSizeChanged;
             textBlock.Loaded += OnLoaded;
+            BindingOperations.SetBinding(textBlock, WatchedTextProperty, new Binding(nameof(TextBlock.Text)) { RelativeSource = RelativeSource.Self });
             Update(textBlock);
         }
     }

@@ -224,7 +224,13 @@ public class AppSkin : INotifyPropertyChanged
 
         Skin = resolved;
         Apply();
-        if (changed) SkinChanged?.Invoke(this, EventArgs.Empty);
+        // IsDark may probe the palette, so it is raised again once Apply has loaded the new one.
+        if (changed)
+        {
+            Raise(nameof(IsDark));
+            Raise(nameof(IsLight));
+            SkinChanged?.Invoke(this, EventArgs.Empty);
+        }
         return true;
     }
 

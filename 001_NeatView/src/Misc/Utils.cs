@@ -26,7 +26,7 @@ namespace NeatView.Misc
         /// </summary>
         public static string CalculateMd5Hash(string input)
         {
-            var md5 = MD5.Create();
+            using var md5 = MD5.Create();
             var inputBytes = Encoding.UTF8.GetBytes(input);
             var hash = md5.ComputeHash(inputBytes);
 

@@ -27,14 +27,17 @@ public class BusyDialogViewModel : DialogViewModel<BusyDialog> {
 
     public Task TaskToWait { get; set; }
     /// <summary>
-    /// Closes with true once the task finishes. With no task, the dialog stays open until Close or
-    /// cancel.
+    /// Closes with true once the task finishes, also when it faults or is cancelled. With no task,
+    /// the dialog stays open until Close or cancel.
     /// </summary>
     protected override async Task OnLoaded() {
 
         if (TaskToWait != null) {
-            await TaskToWait;
-            await Close();
+            try {
+                await TaskToWait;
+            } finally {
+                await Close();
+            }
         }
     }
 

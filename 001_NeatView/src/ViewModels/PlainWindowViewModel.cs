@@ -97,9 +97,9 @@ namespace NeatView.ViewModels
 
         private void WindowOnClosing(object sender, CancelEventArgs e)
         {
-            // The first close is always cancelled while confirmation runs. A confirmed check calls
-            // Close again, which then reaches OnMainWindowClosing.
-            if (_closeConfirmed)
+            // The first close is cancelled while confirmation runs, unless Close forces it. A
+            // confirmed check calls Close again, which then reaches OnMainWindowClosing.
+            if (_closeConfirmed || _closeNow)
             {
                 OnMainWindowClosing(e);
             }
