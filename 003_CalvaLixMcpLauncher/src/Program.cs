@@ -54,7 +54,10 @@ namespace CalvaLixMcpLauncher
                         return 3;
                     }
 
-                    Thread pumpIn = Pump(Console.OpenStandardInput(), p.StandardInput.BaseStream, true);
+                    // The input pump is never joined: it may stay blocked reading console input
+                    // after the child exits, and as a background thread it does not keep the
+                    // process alive.
+                    Pump(Console.OpenStandardInput(), p.StandardInput.BaseStream, true);
                     Thread pumpOut = Pump(p.StandardOutput.BaseStream, Console.OpenStandardOutput(), false);
                     Thread pumpErr = Pump(p.StandardError.BaseStream, Console.OpenStandardError(), false);
 
@@ -63,10 +66,6 @@ namespace CalvaLixMcpLauncher
                     // Give stdout/stderr a moment to flush before we exit.
                     pumpOut.Join(TimeSpan.FromSeconds(5));
                     pumpErr.Join(TimeSpan.FromSeconds(2));
-                    // The input pump is never joined: it may stay blocked reading console input
-                    // after the child exits, and as a background thread it does not keep the
-                    // process alive.
-                    GC.KeepAlive(pumpIn);
                     return p.ExitCode;
                 }
             }
