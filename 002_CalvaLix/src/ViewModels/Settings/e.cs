@@ -3,8 +3,8 @@ using System.Globalization;
 namespace CalvaLix.ViewModels.Settings
 {
     /// <summary>
-    /// The pages in CalvaLix.Sls.dll.decompiled.cs read their texts as numbered ids; each stands
-    /// for itself here, so those pages show the ids.
+    /// The e-mail, status page and local program settings pages read their texts as numbered ids;
+    /// each stands for itself here, so those pages show the ids.
     /// </summary>
     internal static class e
     {

@@ -1,24 +1,16 @@
-#pragma warning disable 1591
-
 namespace CalvaLix.ViewModels.Settings
 {
     using NeatView.Controls;
     using NeatView.Misc;
     using NeatView.ViewModels;
     using System;
-    using System.Collections.ObjectModel;
-    using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
     using CalvaLix.Common.Helpers;
     using CalvaLix.Common.Localization;
-    using CalvaLix.Common.Models;
-    using CalvaLix.Common.Services.Settings;
     using CalvaLix.Models.Settings;
     using CalvaLix.Misc;
-    using CalvaLix.Misc.Mcp.Clients;
-    using CalvaLix.Services.Notifications.Implementation;
     using CalvaLix.ViewModels.Mcp;
     using CalvaLix.Views.Settings;
 
@@ -172,116 +164,6 @@ namespace CalvaLix.ViewModels.Settings
             // Failures are ignored and nothing is copied.
             try { Clipboard.SetText(text); }
             catch (Exception) { }
-        }
-    }
-
-    public class PopupNotificationsSettingsVm : SettingsPageDialogViewModel<PopupNotificationsSettingsDlg, SettingsPopupNotifications>
-    {
-        private PopupNotificationService popupChannel;
-
-        public PopupNotificationsSettingsVm()
-        {
-        }
-
-        public PopupNotificationService PopupChannel
-        {
-            get => popupChannel;
-            set => popupChannel = value;
-        }
-
-        public override string Title => Loc.Get("PopupNotificationTitle");
-
-        public override object Icon => FlatIcon.Get("BellRing");
-
-        public bool Enabled
-        {
-            get => Settings.Enabled;
-            set
-            {
-                // There is no equality check here, so every set raises a change event.
-                Settings.Enabled = value;
-                this.RaisePropertyChanged(() => Enabled);
-            }
-        }
-
-        public bool PlaySound
-        {
-            get => Settings.PlaySound;
-            set
-            {
-                Settings.PlaySound = value;
-                this.RaisePropertyChanged(() => PlaySound);
-            }
-        }
-
-        /// <summary>
-        /// If no channel has been assigned, the command does nothing.
-        /// </summary>
-        public ICommand SendTestCommand => new DelegateCommand(() => PopupChannel?.SendTest(null));
-    }
-
-    public class SettingsDialogViewModel : SettingsPageViewModel
-    {
-        public SettingsDialogViewModel()
-        {
-            // The order of this list sets the tab order of the pages.
-            this.Items = new ObservableCollection<DialogViewModel>()
-            {
-                new CommonSettingsVm().BuildUp(),
-                new PopupNotificationsSettingsVm().BuildUp(),
-                new EmailNotificationsSettingsVm().BuildUp(),
-                new WebhookNotificationsSettingsVm().BuildUp(),
-                new TelegramNotificationsSettingsVm().BuildUp(),
-                new LocalAppNotificationsSettingsVm().BuildUp(),
-                new HttpServerSettingsVm().BuildUp(),
-                new McpSettingsVm().BuildUp()
-            };
-#if DEBUG
-            // Sample sites and demo history, for debug builds only.
-            this.Items.Add(new DebugSettingsVm().BuildUp());
-#endif
-            RefreshMarginsMap(this.Items, 0);
-        }
-
-        public override string Title => Loc.Get("SettingsMenu");
-
-        public void SelectSection(Type settingsPageType)
-        {
-            if (Dialog.TabControl == null) return;
-            // Only the exact runtime type matches; subclasses do not. An unknown type leaves the
-            // selection unchanged.
-            DialogViewModel item = Dialog.TabControl.Items.OfType<DialogViewModel>().FirstOrDefault(i => i.GetType() == settingsPageType);
-            if (item != null) Dialog.TabControl.SelectedIndex = Dialog.TabControl.Items.IndexOf(item);
-        }
-    }
-
-    public abstract class SettingsPageDialogViewModel<TView, TSettings> : DialogViewModel<TView>
-        where TView : UserControl
-        where TSettings : SettingsBase
-    {
-        private TSettings settings;
-        private ISettingService settingService;
-
-        protected SettingsPageDialogViewModel()
-        {
-        }
-
-        public ISettingService SettingService
-        {
-            get => settingService;
-            set => settingService = value;
-        }
-
-        public TSettings Settings
-        {
-            get
-            {
-                // The settings are loaded once on first access. SettingService must be set by
-                // then, and later changes to the service are ignored.
-                if (settings != null) return settings;
-                settings = SettingService.GetSettings<TSettings>();
-                return settings;
-            }
         }
     }
 }
