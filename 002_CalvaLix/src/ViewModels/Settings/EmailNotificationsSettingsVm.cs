@@ -1,30 +1,42 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Input;
 using CalvaLix.Common.Helpers;
+using CalvaLix.Common.Localization;
+using CalvaLix.Models.Settings;
+using CalvaLix.Services.Notifications.Implementation;
+using CalvaLix.Views.Settings;
+using NeatView.Controls;
+using NeatView.Misc;
+using NeatView.ViewModels;
 
 namespace CalvaLix.ViewModels.Settings
 {
-    public class EmailNotificationsSettingsVm : SettingsPageDialogViewModel<CalvaLix.Views.Settings.EmailNotificationsSettingsDlg, CalvaLix.Models.Settings.SettingsEmailNotifications>
+    public class EmailNotificationsSettingsVm : SettingsPageDialogViewModel<EmailNotificationsSettingsDlg, SettingsEmailNotifications>
     {
-        private System.Boolean isSending;
+        private bool isSending;
 
-        private readonly System.Collections.Generic.List<EmailNotificationsSettingsVm.EmailProviderInfo> providers;
+        private readonly List<EmailProviderInfo> providers;
 
-        public override System.String Title
+        public override string Title
         {
             get
             {
-                return CalvaLix.Common.Localization.Loc.Get(e.fd(1462440676));
+                return Loc.Get(e.fd(1462440676));
             }
         }
 
-        public override System.Object Icon
+        public override object Icon
         {
             get
             {
-                return NeatView.Controls.FlatIcon.Get(e.fd(1462440653));
+                return FlatIcon.Get(e.fd(1462440653));
             }
         }
 
-        public System.Boolean Enabled
+        public bool Enabled
         {
             get
             {
@@ -33,11 +45,11 @@ namespace CalvaLix.ViewModels.Settings
             set
             {
                 this.Settings.Enabled = value;
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.Boolean>((System.Linq.Expressions.Expression <System.Func < System.Boolean >>)(() => this.Enabled));
+                this.RaisePropertyChanged(() => this.Enabled);
             }
         }
 
-        public System.Collections.Generic.List<EmailNotificationsSettingsVm.EmailProviderInfo> Providers
+        public List<EmailProviderInfo> Providers
         {
             get
             {
@@ -45,13 +57,13 @@ namespace CalvaLix.ViewModels.Settings
             }
         }
 
-        public EmailNotificationsSettingsVm.EmailProviderInfo SelectedProvider
+        public EmailProviderInfo SelectedProvider
         {
             get
             {
-                foreach (EmailNotificationsSettingsVm.EmailProviderInfo provider in this.Providers)
+                foreach (EmailProviderInfo provider in this.Providers)
                 {
-                    if (System.String.Equals(provider.Name, this.Settings.Provider, System.StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(provider.Name, this.Settings.Provider, StringComparison.OrdinalIgnoreCase))
                     {
                         return provider;
                     }
@@ -72,7 +84,7 @@ namespace CalvaLix.ViewModels.Settings
                 // Re-selecting the provider that is already stored keeps the user's host, port and
                 // SSL values as long as a host is set. Without this check, binding the saved
                 // provider back on load would overwrite hand-edited values with the preset.
-                if (System.String.Equals(this.Settings.Provider, value.Name, System.StringComparison.OrdinalIgnoreCase) && !System.String.IsNullOrEmpty(this.Settings.Host))
+                if (string.Equals(this.Settings.Provider, value.Name, StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(this.Settings.Host))
                 {
                     return;
                 }
@@ -80,7 +92,7 @@ namespace CalvaLix.ViewModels.Settings
                 // custom entry therefore only changes the provider name and keeps whatever host,
                 // port and SSL the user had.
                 this.Settings.Provider = value.Name;
-                if (!System.String.IsNullOrEmpty(value.Host))
+                if (!string.IsNullOrEmpty(value.Host))
                 {
                     this.Settings.Host = value.Host;
                 }
@@ -92,12 +104,12 @@ namespace CalvaLix.ViewModels.Settings
                 {
                     this.Settings.EnableSsl = value.EnableSsl.Value;
                 }
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<EmailNotificationsSettingsVm.EmailProviderInfo>((System.Linq.Expressions.Expression <System.Func < EmailNotificationsSettingsVm.EmailProviderInfo >>)(() => this.SelectedProvider));
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.String>((System.Linq.Expressions.Expression <System.Func < System.String >>)(() => this.Host));
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.Int32>((System.Linq.Expressions.Expression <System.Func < System.Int32 >>)(() => this.Port));
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.Boolean>((System.Linq.Expressions.Expression <System.Func < System.Boolean >>)(() => this.EnableSsl));
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.Boolean>((System.Linq.Expressions.Expression <System.Func < System.Boolean >>)(() => this.IsCustomProvider));
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.Boolean>((System.Linq.Expressions.Expression <System.Func < System.Boolean >>)(() => this.IsGmailProvider));
+                this.RaisePropertyChanged(() => this.SelectedProvider);
+                this.RaisePropertyChanged(() => this.Host);
+                this.RaisePropertyChanged(() => this.Port);
+                this.RaisePropertyChanged(() => this.EnableSsl);
+                this.RaisePropertyChanged(() => this.IsCustomProvider);
+                this.RaisePropertyChanged(() => this.IsGmailProvider);
             }
         }
 
@@ -105,11 +117,11 @@ namespace CalvaLix.ViewModels.Settings
         /// Compared case-insensitively against the same key the custom preset is built with in the
         /// constructor, so the two must stay in step.
         /// </summary>
-        public System.Boolean IsCustomProvider
+        public bool IsCustomProvider
         {
             get
             {
-                return System.String.Equals(this.Settings.Provider, e.fd(1462440467), System.StringComparison.OrdinalIgnoreCase);
+                return string.Equals(this.Settings.Provider, e.fd(1462440467), StringComparison.OrdinalIgnoreCase);
             }
         }
 
@@ -117,15 +129,15 @@ namespace CalvaLix.ViewModels.Settings
         /// Uses the same key as the first preset in the constructor; changing one without the other
         /// makes this always false.
         /// </summary>
-        public System.Boolean IsGmailProvider
+        public bool IsGmailProvider
         {
             get
             {
-                return System.String.Equals(this.Settings.Provider, e.fd(1462466110), System.StringComparison.OrdinalIgnoreCase);
+                return string.Equals(this.Settings.Provider, e.fd(1462466110), StringComparison.OrdinalIgnoreCase);
             }
         }
 
-        public System.String Host
+        public string Host
         {
             get
             {
@@ -134,11 +146,11 @@ namespace CalvaLix.ViewModels.Settings
             set
             {
                 this.Settings.Host = value;
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.String>((System.Linq.Expressions.Expression <System.Func < System.String >>)(() => this.Host));
+                this.RaisePropertyChanged(() => this.Host);
             }
         }
 
-        public System.Int32 Port
+        public int Port
         {
             get
             {
@@ -147,11 +159,11 @@ namespace CalvaLix.ViewModels.Settings
             set
             {
                 this.Settings.Port = value;
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.Int32>((System.Linq.Expressions.Expression <System.Func < System.Int32 >>)(() => this.Port));
+                this.RaisePropertyChanged(() => this.Port);
             }
         }
 
-        public System.Boolean EnableSsl
+        public bool EnableSsl
         {
             get
             {
@@ -160,11 +172,11 @@ namespace CalvaLix.ViewModels.Settings
             set
             {
                 this.Settings.EnableSsl = value;
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.Boolean>((System.Linq.Expressions.Expression <System.Func < System.Boolean >>)(() => this.EnableSsl));
+                this.RaisePropertyChanged(() => this.EnableSsl);
             }
         }
 
-        public System.String Username
+        public string Username
         {
             get
             {
@@ -173,11 +185,11 @@ namespace CalvaLix.ViewModels.Settings
             set
             {
                 this.Settings.Username = value;
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.String>((System.Linq.Expressions.Expression <System.Func < System.String >>)(() => this.Username));
+                this.RaisePropertyChanged(() => this.Username);
             }
         }
 
-        public System.String SenderEmail
+        public string SenderEmail
         {
             get
             {
@@ -186,11 +198,11 @@ namespace CalvaLix.ViewModels.Settings
             set
             {
                 this.Settings.SenderEmail = value;
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.String>((System.Linq.Expressions.Expression <System.Func < System.String >>)(() => this.SenderEmail));
+                this.RaisePropertyChanged(() => this.SenderEmail);
             }
         }
 
-        public System.String Recipient
+        public string Recipient
         {
             get
             {
@@ -199,11 +211,11 @@ namespace CalvaLix.ViewModels.Settings
             set
             {
                 this.Settings.Recipient = value;
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.String>((System.Linq.Expressions.Expression <System.Func < System.String >>)(() => this.Recipient));
+                this.RaisePropertyChanged(() => this.Recipient);
             }
         }
 
-        public System.String Password
+        public string Password
         {
             get
             {
@@ -217,7 +229,7 @@ namespace CalvaLix.ViewModels.Settings
             }
         }
 
-        public System.Boolean IsSending
+        public bool IsSending
         {
             get
             {
@@ -226,37 +238,37 @@ namespace CalvaLix.ViewModels.Settings
             private set
             {
                 this.isSending = value;
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.Boolean>((System.Linq.Expressions.Expression <System.Func < System.Boolean >>)(() => this.IsSending));
+                this.RaisePropertyChanged(() => this.IsSending);
             }
         }
 
-        public System.Windows.Input.ICommand SendTestCommand
+        public ICommand SendTestCommand
         {
             get
             {
                 // A new command is built on every get. Its enabled state is re-read through
                 // CommandManager, which is why SendTest invalidates it by hand.
-                return new NeatView.Misc.DelegateCommand(new System.Action(this.SendTest), new System.Func<System.Boolean>(this.CanSendTest));
+                return new DelegateCommand(this.SendTest, this.CanSendTest);
             }
         }
 
-        public System.Windows.Input.ICommand OpenAppPasswordsCommand
+        public ICommand OpenAppPasswordsCommand
         {
             get
             {
-                return new NeatView.Misc.DelegateCommand(new System.Action(OpenAppPasswords), null);
+                return new DelegateCommand(OpenAppPasswords, null);
             }
         }
 
-        public EmailNotificationsSettingsVm(): base()
+        public EmailNotificationsSettingsVm()
         {
             // The order matters: the first entry is the fallback in SelectedProvider. A preset
             // gives 587 with SSL on; the custom entry leaves every field null so that selecting it
             // copies nothing.
-            this.providers = new System.Collections.Generic.List<EmailNotificationsSettingsVm.EmailProviderInfo>()
+            this.providers = new List<EmailProviderInfo>()
             {
-                new global::CalvaLix.ViewModels.Settings.EmailNotificationsSettingsVm.EmailProviderInfo(e.fd(1462466110), e.fd(1462440454), (System.Int32?)587, (System.Boolean?)true),
-                new global::CalvaLix.ViewModels.Settings.EmailNotificationsSettingsVm.EmailProviderInfo(e.fd(1462440467), null, (System.Int32?)null, (System.Boolean?)null)
+                new EmailProviderInfo(e.fd(1462466110), e.fd(1462440454), 587, true),
+                new EmailProviderInfo(e.fd(1462440467), null, null, null)
             };
         }
 
@@ -271,23 +283,23 @@ namespace CalvaLix.ViewModels.Settings
             this.IsSending = true;
             // Forces WPF to re-query CanExecute at once. Otherwise the button stays enabled until
             // the next input event.
-            System.Windows.Input.CommandManager.InvalidateRequerySuggested();
+            CommandManager.InvalidateRequerySuggested();
             try
             {
                 try
                 {
                     // The SMTP send runs off the UI thread so the settings page stays responsive.
                     // The await returns to the UI context before any dialog is shown.
-                    await System.Threading.Tasks.Task.Run(new System.Action(this.SendTestEmail));
-                    NeatView.ViewModels.TextMessageDialogViewModel message = new NeatView.ViewModels.TextMessageDialogViewModel(CalvaLix.Common.Localization.Loc.Get(e.fd(1462440544)), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
-                    await CalvaLix.Common.Helpers.OverlayHelper.GetGlobalOverlay().ShowDialog(new NeatView.ViewModels.TitledDialogViewModel(message), false, null, true, false, new System.Windows.Thickness());
+                    await Task.Run(this.SendTestEmail);
+                    TextMessageDialogViewModel message = new TextMessageDialogViewModel(Loc.Get(e.fd(1462440544)), MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    await OverlayHelper.GetGlobalOverlay().ShowDialog(new TitledDialogViewModel(message), false, null, true, false, new Thickness());
                 }
-                catch (System.Exception ex)
+                catch (Exception ex)
                 {
                     // The exception message is passed as a format argument to the localized error
                     // text, so the user sees the SMTP failure reason.
-                    NeatView.ViewModels.TextMessageDialogViewModel errorMessage = new NeatView.ViewModels.TextMessageDialogViewModel(CalvaLix.Common.Localization.Loc.Get(e.fd(1462440532), ex.Message), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
-                    await CalvaLix.Common.Helpers.OverlayHelper.GetGlobalOverlay().ShowDialog(new NeatView.ViewModels.TitledDialogViewModel(errorMessage), false, null, true, false, new System.Windows.Thickness());
+                    TextMessageDialogViewModel errorMessage = new TextMessageDialogViewModel(Loc.Get(e.fd(1462440532), ex.Message), MessageBoxButton.OK, MessageBoxImage.Hand);
+                    await OverlayHelper.GetGlobalOverlay().ShowDialog(new TitledDialogViewModel(errorMessage), false, null, true, false, new Thickness());
                 }
             }
             finally
@@ -295,20 +307,20 @@ namespace CalvaLix.ViewModels.Settings
                 // Runs only after the result dialog has been awaited, so the button stays disabled
                 // while that dialog is open.
                 this.IsSending = false;
-                System.Windows.Input.CommandManager.InvalidateRequerySuggested();
+                CommandManager.InvalidateRequerySuggested();
             }
         }
 
-        private System.Boolean CanSendTest()
+        private bool CanSendTest()
         {
             // The password, host and sender are not checked here. A send with missing values fails
             // inside SendTest and is reported through the error dialog.
-            return !System.String.IsNullOrWhiteSpace(this.Username) && !System.String.IsNullOrWhiteSpace(this.Recipient) && !this.IsSending;
+            return !string.IsNullOrWhiteSpace(this.Username) && !string.IsNullOrWhiteSpace(this.Recipient) && !this.IsSending;
         }
 
         private void SendTestEmail()
         {
-            CalvaLix.Services.Notifications.Implementation.EmailNotificationService.SendTest(this.Settings);
+            EmailNotificationService.SendTest(this.Settings);
         }
 
         /// <summary>Opens the page where a Google account makes an app password for SMTP.</summary>
@@ -323,15 +335,15 @@ namespace CalvaLix.ViewModels.Settings
         /// </summary>
         public class EmailProviderInfo
         {
-            private readonly System.String name;
+            private readonly string name;
 
-            private readonly System.String host;
+            private readonly string host;
 
-            private readonly System.Nullable<System.Int32> port;
+            private readonly int? port;
 
-            private readonly System.Nullable<System.Boolean> enableSsl;
+            private readonly bool? enableSsl;
 
-            public System.String Name
+            public string Name
             {
                 get
                 {
@@ -339,7 +351,7 @@ namespace CalvaLix.ViewModels.Settings
                 }
             }
 
-            public System.String Host
+            public string Host
             {
                 get
                 {
@@ -347,7 +359,7 @@ namespace CalvaLix.ViewModels.Settings
                 }
             }
 
-            public System.Nullable<global::System.Int32> Port
+            public int? Port
             {
                 get
                 {
@@ -355,7 +367,7 @@ namespace CalvaLix.ViewModels.Settings
                 }
             }
 
-            public System.Nullable<global::System.Boolean> EnableSsl
+            public bool? EnableSsl
             {
                 get
                 {
@@ -363,13 +375,13 @@ namespace CalvaLix.ViewModels.Settings
                 }
             }
 
-            public override System.String ToString()
+            public override string ToString()
             {
                 // The combo box displays the name through this override.
                 return this.Name;
             }
 
-            public EmailProviderInfo(System.String name, System.String host, System.Nullable<System.Int32> port, System.Nullable<System.Boolean> enableSsl): base()
+            public EmailProviderInfo(string name, string host, int? port, bool? enableSsl)
             {
                 this.name = name;
                 this.host = host;

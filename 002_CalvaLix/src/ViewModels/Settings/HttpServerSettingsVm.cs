@@ -1,10 +1,22 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using CalvaLix.Common.Localization;
+using CalvaLix.Models.Settings;
+using CalvaLix.Services.StatusServer;
+using CalvaLix.Views.Settings;
+using NeatView.Controls;
+using NeatView.Misc;
+
 namespace CalvaLix.ViewModels.Settings
 {
-    public class HttpServerSettingsVm : SettingsPageDialogViewModel<CalvaLix.Views.Settings.HttpServerSettingsDlg, CalvaLix.Models.Settings.SettingsHttpServer>
+    public class HttpServerSettingsVm : SettingsPageDialogViewModel<HttpServerSettingsDlg, SettingsHttpServer>
     {
-        private CalvaLix.Services.StatusServer.IStatusServerService statusServer;
+        private IStatusServerService statusServer;
 
-        public CalvaLix.Services.StatusServer.IStatusServerService StatusServer
+        public IStatusServerService StatusServer
         {
             get
             {
@@ -16,23 +28,23 @@ namespace CalvaLix.ViewModels.Settings
             }
         }
 
-        public override System.String Title
+        public override string Title
         {
             get
             {
-                return CalvaLix.Common.Localization.Loc.Get(e.fd(1462440669));
+                return Loc.Get(e.fd(1462440669));
             }
         }
 
-        public override System.Object Icon
+        public override object Icon
         {
             get
             {
-                return NeatView.Controls.FlatIcon.Get(e.fd(1462440637));
+                return FlatIcon.Get(e.fd(1462440637));
             }
         }
 
-        public System.String Url
+        public string Url
         {
             get
             {
@@ -40,7 +52,7 @@ namespace CalvaLix.ViewModels.Settings
             }
         }
 
-        public System.Boolean Enabled
+        public bool Enabled
         {
             get
             {
@@ -58,13 +70,13 @@ namespace CalvaLix.ViewModels.Settings
                 // Settings are stored before ApplySettings so the service reads the new flag. Url
                 // and IsRunning are refreshed after it, once the service has acted on the change.
                 this.StatusServer?.ApplySettings();
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.Boolean>((System.Linq.Expressions.Expression <System.Func < System.Boolean >>)(() => this.Enabled));
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.Boolean>((System.Linq.Expressions.Expression <System.Func < System.Boolean >>)(() => this.IsRunning));
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.String>((System.Linq.Expressions.Expression <System.Func < System.String >>)(() => this.Url));
+                this.RaisePropertyChanged(() => this.Enabled);
+                this.RaisePropertyChanged(() => this.IsRunning);
+                this.RaisePropertyChanged(() => this.Url);
             }
         }
 
-        public System.String Password
+        public string Password
         {
             get
             {
@@ -79,11 +91,11 @@ namespace CalvaLix.ViewModels.Settings
                     return;
                 }
                 this.Settings.Password = value;
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.String>((System.Linq.Expressions.Expression <System.Func < System.String >>)(() => this.Password));
+                this.RaisePropertyChanged(() => this.Password);
             }
         }
 
-        public System.Boolean IsRunning
+        public bool IsRunning
         {
             get
             {
@@ -92,47 +104,47 @@ namespace CalvaLix.ViewModels.Settings
             }
         }
 
-        public System.Windows.Input.ICommand OpenUrlCommand
+        public ICommand OpenUrlCommand
         {
             get
             {
-                return new NeatView.Misc.DelegateCommand(new System.Action(this.OpenUrl), new System.Func<System.Boolean>(this.CanOpenUrl));
+                return new DelegateCommand(this.OpenUrl, this.CanOpenUrl);
             }
         }
 
-        protected override System.Threading.Tasks.Task OnLoaded()
+        protected override Task OnLoaded()
         {
             if (this.StatusServer != null)
             {
                 // The subscription is paired with the removal in OnClosing. Without that removal
                 // the service would keep this page alive and keep raising refreshes into it.
-                this.StatusServer.StateChanged += new System.EventHandler(this.OnStateChanged);
+                this.StatusServer.StateChanged += this.OnStateChanged;
             }
             return base.OnLoaded();
         }
 
-        protected override System.Threading.Tasks.Task OnClosing(System.ComponentModel.CancelEventArgs args)
+        protected override Task OnClosing(CancelEventArgs args)
         {
             if (this.StatusServer != null)
             {
                 // Removing a new delegate works because delegate equality compares target and
                 // method, so it matches the one added in OnLoaded.
-                this.StatusServer.StateChanged -= new System.EventHandler(this.OnStateChanged);
+                this.StatusServer.StateChanged -= this.OnStateChanged;
             }
             return base.OnClosing(args);
         }
 
-        private void OnStateChanged(System.Object sender, System.EventArgs args)
+        private void OnStateChanged(object sender, EventArgs args)
         {
             // StateChanged may be raised from a worker thread. Property notifications and command
             // requery are marshalled to the UI thread.
-            NeatView.Misc.GuiUtils.Invoke(new System.Action(this.RefreshState), true);
+            GuiUtils.Invoke(this.RefreshState, true);
         }
 
         private void OpenUrl()
         {
-            System.String url = this.Url;
-            if (System.String.IsNullOrEmpty(url))
+            string url = this.Url;
+            if (string.IsNullOrEmpty(url))
             {
                 return;
             }
@@ -140,25 +152,25 @@ namespace CalvaLix.ViewModels.Settings
             {
                 // Starting the URL opens it through the shell's default browser. Any failure is
                 // swallowed, so the click simply does nothing.
-                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
+                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
             }
             catch
             {
             }
         }
 
-        private System.Boolean CanOpenUrl()
+        private bool CanOpenUrl()
         {
-            return !System.String.IsNullOrEmpty(this.Url);
+            return !string.IsNullOrEmpty(this.Url);
         }
 
         private void RefreshState()
         {
-            ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.String>((System.Linq.Expressions.Expression <System.Func < System.String >>)(() => this.Url));
-            ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.Boolean>((System.Linq.Expressions.Expression <System.Func < System.Boolean >>)(() => this.IsRunning));
+            this.RaisePropertyChanged(() => this.Url);
+            this.RaisePropertyChanged(() => this.IsRunning);
             // The open command's enabled state depends on Url, so it is re-queried whenever the
             // server state changes.
-            System.Windows.Input.CommandManager.InvalidateRequerySuggested();
+            CommandManager.InvalidateRequerySuggested();
         }
     }
 }

@@ -1,10 +1,24 @@
+using System;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Forms;
+using System.Windows.Input;
+using CalvaLix.Common.Helpers;
+using CalvaLix.Common.Localization;
+using CalvaLix.Models.Settings;
+using CalvaLix.Services.Notifications.Implementation;
+using CalvaLix.Views.Settings;
+using NeatView.Controls;
+using NeatView.Misc;
+using NeatView.ViewModels;
+
 namespace CalvaLix.ViewModels.Settings
 {
-    public class LocalAppNotificationsSettingsVm : SettingsPageDialogViewModel<CalvaLix.Views.Settings.LocalAppNotificationsSettingsDlg, CalvaLix.Models.Settings.SettingsLocalAppNotifications>
+    public class LocalAppNotificationsSettingsVm : SettingsPageDialogViewModel<LocalAppNotificationsSettingsDlg, SettingsLocalAppNotifications>
     {
-        private CalvaLix.Services.Notifications.Implementation.LocalAppNotificationService localAppChannel;
+        private LocalAppNotificationService localAppChannel;
 
-        public CalvaLix.Services.Notifications.Implementation.LocalAppNotificationService LocalAppChannel
+        public LocalAppNotificationService LocalAppChannel
         {
             get
             {
@@ -16,23 +30,23 @@ namespace CalvaLix.ViewModels.Settings
             }
         }
 
-        public override System.String Title
+        public override string Title
         {
             get
             {
-                return CalvaLix.Common.Localization.Loc.Get(e.fd(1462440746));
+                return Loc.Get(e.fd(1462440746));
             }
         }
 
-        public override System.Object Icon
+        public override object Icon
         {
             get
             {
-                return NeatView.Controls.FlatIcon.Get(e.fd(1462440734));
+                return FlatIcon.Get(e.fd(1462440734));
             }
         }
 
-        public System.Boolean Enabled
+        public bool Enabled
         {
             get
             {
@@ -41,11 +55,11 @@ namespace CalvaLix.ViewModels.Settings
             set
             {
                 this.Settings.Enabled = value;
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.Boolean>((System.Linq.Expressions.Expression <System.Func < System.Boolean >>)(() => this.Enabled));
+                this.RaisePropertyChanged(() => this.Enabled);
             }
         }
 
-        public System.String Path
+        public string Path
         {
             get
             {
@@ -54,11 +68,11 @@ namespace CalvaLix.ViewModels.Settings
             set
             {
                 this.Settings.Path = value;
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.String>((System.Linq.Expressions.Expression <System.Func < System.String >>)(() => this.Path));
+                this.RaisePropertyChanged(() => this.Path);
             }
         }
 
-        public System.String Arguments
+        public string Arguments
         {
             get
             {
@@ -67,37 +81,38 @@ namespace CalvaLix.ViewModels.Settings
             set
             {
                 this.Settings.Arguments = value;
-                ((GalaSoft.MvvmLight.ObservableObject)this).RaisePropertyChanged<System.String>((System.Linq.Expressions.Expression <System.Func < System.String >>)(() => this.Arguments));
+                this.RaisePropertyChanged(() => this.Arguments);
             }
         }
 
-        public System.Windows.Input.ICommand BrowsePathCommand
+        public ICommand BrowsePathCommand
         {
             get
             {
-                return new NeatView.Misc.DelegateCommand(new System.Action(this.BrowsePath), null);
+                return new DelegateCommand(this.BrowsePath, null);
             }
         }
 
-        public System.Windows.Input.ICommand SendTestCommand
+        public ICommand SendTestCommand
         {
             get
             {
-                return new NeatView.Misc.DelegateCommand(new System.Action(this.SendTest), new System.Func<System.Boolean>(this.CanSendTest));
+                return new DelegateCommand(this.SendTest, this.CanSendTest);
             }
         }
 
         private void BrowsePath()
         {
-            System.Windows.Forms.OpenFileDialog fileDialog = new System.Windows.Forms.OpenFileDialog();
-            fileDialog.Title = CalvaLix.Common.Localization.Loc.Get(e.fd(1462440941));
-            // The filter pairs each localized label with a pattern, joined with pipe-separated
-            // segments as the Windows Forms filter syntax expects.
-            fileDialog.Filter = CalvaLix.Common.Localization.Loc.Get(e.fd(1462440920)) + e.fd(1462440849) + CalvaLix.Common.Localization.Loc.Get(e.fd(1462440043)) + e.fd(1462439973);
             // The using block disposes the dialog, which is a component.
-            using (System.Windows.Forms.OpenFileDialog dialog = fileDialog)
+            using (OpenFileDialog dialog = new OpenFileDialog
             {
-                if (!System.String.IsNullOrWhiteSpace(this.Path))
+                Title = Loc.Get(e.fd(1462440941)),
+                // The filter pairs each localized label with a pattern, joined with pipe-separated
+                // segments as the Windows Forms filter syntax expects.
+                Filter = Loc.Get(e.fd(1462440920)) + e.fd(1462440849) + Loc.Get(e.fd(1462440043)) + e.fd(1462439973)
+            })
+            {
+                if (!string.IsNullOrWhiteSpace(this.Path))
                 {
                     // Starts browsing in the folder of the current program. GetDirectoryName
                     // throws on a path with invalid characters; the dialog then opens where it would.
@@ -105,7 +120,7 @@ namespace CalvaLix.ViewModels.Settings
                     {
                         dialog.InitialDirectory = System.IO.Path.GetDirectoryName(this.Path);
                     }
-                    catch (System.ArgumentException)
+                    catch (ArgumentException)
                     {
                     }
                 }
@@ -116,10 +131,10 @@ namespace CalvaLix.ViewModels.Settings
             }
         }
 
-        private static System.Threading.Tasks.Task ShowMessageAsync(System.String text, System.Windows.MessageBoxImage image)
+        private static Task ShowMessageAsync(string text, MessageBoxImage image)
         {
-            NeatView.ViewModels.TextMessageDialogViewModel message = new NeatView.ViewModels.TextMessageDialogViewModel(text, System.Windows.MessageBoxButton.OK, image);
-            return CalvaLix.Common.Helpers.OverlayHelper.GetGlobalOverlay().ShowDialog(new NeatView.ViewModels.TitledDialogViewModel(message), false, null, true, false, new System.Windows.Thickness());
+            TextMessageDialogViewModel message = new TextMessageDialogViewModel(text, MessageBoxButton.OK, image);
+            return OverlayHelper.GetGlobalOverlay().ShowDialog(new TitledDialogViewModel(message), false, null, true, false, new Thickness());
         }
 
         private async void SendTest()
@@ -130,19 +145,19 @@ namespace CalvaLix.ViewModels.Settings
                 // NullReferenceException, reported by the catch below, when no channel has been
                 // assigned.
                 this.LocalAppChannel.SendTest(null);
-                await ShowMessageAsync(CalvaLix.Common.Localization.Loc.Get(e.fd(1462440586)), System.Windows.MessageBoxImage.Asterisk);
+                await ShowMessageAsync(Loc.Get(e.fd(1462440586)), MessageBoxImage.Asterisk);
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                await ShowMessageAsync(CalvaLix.Common.Localization.Loc.Get(e.fd(1462440829), ex.Message), System.Windows.MessageBoxImage.Hand);
+                await ShowMessageAsync(Loc.Get(e.fd(1462440829), ex.Message), MessageBoxImage.Hand);
             }
         }
 
-        private System.Boolean CanSendTest()
+        private bool CanSendTest()
         {
             // Only checks that a path is entered; whether the file exists is found out when the
             // test runs.
-            return !System.String.IsNullOrWhiteSpace(this.Path);
+            return !string.IsNullOrWhiteSpace(this.Path);
         }
     }
 }
