@@ -353,9 +353,9 @@ namespace CalvaLix.ViewModels
             catch (Exception) { }
 
             // Unsubscribes the handler attached in OnMainWindowLoaded.
-            if (((CustomChromeWindow)Window)?.MsgWnd != null)
+            if (Window?.MsgWnd != null)
             {
-                ((CustomChromeWindow)Window).MsgWnd.CustomMessage -= OnCustomMessage;
+                Window.MsgWnd.CustomMessage -= OnCustomMessage;
             }
             // Hide the tray icon before disposing it so Windows doesn't
             // leave a stale entry behind after the process exits.
@@ -395,7 +395,7 @@ namespace CalvaLix.ViewModels
             // Extra chrome buttons placed in the window's additional
             // buttons container.
             m_chromeContentVm = new ChromeContentVm(m_chromePopupVm, m_notificationsViewModel).BuildUp();
-            ((CustomChromeWindow)Window).AdditionalButtonsContainer.Children.Add(new ChromeContent(m_chromeContentVm));
+            Window.AdditionalButtonsContainer.Children.Add(new ChromeContent(m_chromeContentVm));
 
             // The promo card is bound to an empty model.
             m_promoCardVm = new PromoCardVm();
@@ -433,9 +433,9 @@ namespace CalvaLix.ViewModels
             WindowProcUtil.RegisterCustomMessages(ShowMainWindowMessage);
             // The handler is attached only when the window exposes a message window; it is
             // detached again on close.
-            if (((CustomChromeWindow)Window)?.MsgWnd != null)
+            if (Window?.MsgWnd != null)
             {
-                ((CustomChromeWindow)Window).MsgWnd.CustomMessage += OnCustomMessage;
+                Window.MsgWnd.CustomMessage += OnCustomMessage;
             }
 
             // Always boot into the dashboard.
