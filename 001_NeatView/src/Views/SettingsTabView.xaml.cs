@@ -6,11 +6,11 @@ namespace NeatView.Views;
 public partial class SettingsTabView {
 
     public SettingsTabView(SettingsPageViewModel viewModel) {
-        // Dx keeps a typed reference to the same view model as DataContext.
-        DataContext = Dx = viewModel;
+        // ViewModel keeps a typed reference to the same view model as DataContext.
+        DataContext = ViewModel = viewModel;
         
         InitializeComponent();
     }
-    public SettingsPageViewModel Dx { get; private set; }
+    public SettingsPageViewModel ViewModel { get; private set; }
    
 }
