@@ -178,7 +178,7 @@ namespace NeatView.Extent
             if (!string.IsNullOrEmpty(propertyName))
             {
                 view.SortDescriptions.Add(new SortDescription(propertyName, direction));
-                headerClicked.SetValue(ColumnSortingProperty, (Mode)(direction == ListSortDirection.Ascending ? Mode.Ascending : Mode.Descending));
+                headerClicked.SetValue(ColumnSortingProperty, direction == ListSortDirection.Ascending ? Mode.Ascending : Mode.Descending);
             }
         }
     }
