@@ -269,11 +269,11 @@ public sealed partial class ChildWindowControl
 
 	private void ChildWindowControl_OnMouseEnter(object sender, MouseEventArgs e)
 	{
-		ControlButtons1.Visibility = Visibility.Visible;
+		ControlButtons.Visibility = Visibility.Visible;
 	}
 
 	private void ChildWindowControl_OnMouseLeave(object sender, MouseEventArgs e)
 	{
-		ControlButtons1.Visibility = Visibility.Hidden;
+		ControlButtons.Visibility = Visibility.Hidden;
 	}
 }

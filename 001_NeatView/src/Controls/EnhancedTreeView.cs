@@ -68,8 +68,7 @@ namespace NeatView.Controls
         {
             try
             {
-                var list = EnhancedTreeView.FindTreeViewItems(this);
-                return list;
+                return FindTreeViewItems(this);
             }
             catch
             {

@@ -75,8 +75,7 @@ namespace NeatView.Misc
             if (!enumerator.MoveNext())
                 return default(T);
 
-            var item = (T)enumerator.Current;
-            return item;
+            return (T)enumerator.Current;
         }
 
         /// <summary>
