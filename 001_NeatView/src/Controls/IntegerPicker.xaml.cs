@@ -172,9 +172,9 @@ namespace NeatView.Controls {
             }
             else if (String.IsNullOrEmpty(IntegerText) || IntegerText == "-") {
                 preventUpdating = true;
-                var val2 = Math.Max(Min, Math.Min(Max, 0));
-                IntegerText = val2.ToString();
-                Value = val2;
+                var valueForTextbox = Math.Max(Min, Math.Min(Max, 0));
+                IntegerText = valueForTextbox.ToString();
+                Value = valueForTextbox;
                 preventUpdating = false;
             }
         }

@@ -152,13 +152,13 @@ namespace NeatView.Misc
             if (obj == null)
                 return null;
 
-            if (obj is ContentElement contentElement0)
+            if (obj is ContentElement contentElement)
             {
-                var parentContentElement = ContentOperations.GetParent(contentElement0);
+                var parentContentElement = ContentOperations.GetParent(contentElement);
                 if (parentContentElement != null)
                     return parentContentElement;
 
-                var fce = contentElement0 as FrameworkContentElement;
+                var fce = contentElement as FrameworkContentElement;
                 return fce?.Parent;
             }
 
