@@ -116,8 +116,8 @@ namespace CalvaLix.ViewModels.Settings {
         /// Shows a single OK message on the global overlay and completes when it is dismissed.
         /// </summary>
         private static Task ShowInfo(string message, MessageBoxImage image) {
-            var message2 = new TextMessageDialogViewModel(message, MessageBoxButton.OK, image);
-            return OverlayHelper.GetGlobalOverlay().ShowDialog(new TitledDialogViewModel(message2, true));
+            var dialog = new TextMessageDialogViewModel(message, MessageBoxButton.OK, image);
+            return OverlayHelper.GetGlobalOverlay().ShowDialog(new TitledDialogViewModel(dialog, true));
         }
 
         /// <summary>

@@ -10,7 +10,7 @@ using CalvaLix.Common.Services.Settings;
 using CalvaLix.Models.Settings;
 using CalvaLix.Models.Sites;
 using CalvaLix.Requests.Notifications.Sites;
-using GalaSonNotificationManager = Notifications.Wpf.NotificationManager;
+using WpfNotificationManager = Notifications.Wpf.NotificationManager;
 
 namespace CalvaLix.Services.Notifications.Implementation
 {
@@ -20,14 +20,14 @@ namespace CalvaLix.Services.Notifications.Implementation
     public class PopupNotificationService : INotificationChannel
     {
         private readonly ISettingService settingService;
-        private readonly GalaSonNotificationManager manager;
+        private readonly WpfNotificationManager manager;
 
         public PopupNotificationService(ITriggerService triggerService, ISettingService settingService)
         {
             this.settingService = settingService;
             // The manager uses the WPF dispatcher when an application is running; without one it
             // is given null.
-            manager = new GalaSonNotificationManager(Application.Current?.Dispatcher);
+            manager = new WpfNotificationManager(Application.Current?.Dispatcher);
             triggerService.Subscribe<SiteStatusUpdated>(this, Handle);
         }
 
